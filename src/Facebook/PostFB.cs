@@ -1,0 +1,206 @@
+using System;
+using System.Linq;
+using BraneVex.Service;
+using System.Data.SqlClient;
+using System.Data;
+using System.Diagnostics;
+using System.Web;
+using BraneVex.Gen;
+using Facebook;
+
+namespace BraneVex.Facebook
+{
+    /// <summary>
+    /// Updates the stored like and comment counts of the user's own Facebook posts, working back
+    /// through the feed until a post falls outside the date window.
+    /// </summary>
+    public class PostFB
+    {
+        /// <summary>
+        /// Always returns true, because every exception is caught and only written to the console.
+        /// </summary>
+        public Boolean UpdateMyPostsFB(string id)
+        {
+            ServiceRest Rest = new ServiceRest();
+            BraneVex.Service.Services DarToken = new BraneVex.Service.Services();
+
+            try
+            {
+                Rest.OpenConnection();
+
+                string[] Message = new string[10];
+                string Date;
+                char[] Delimiter = new char[1];
+                char[] Delimiter2 = new char[1];
+                char[] Delimiter3 = new char[1];
+                Delimiter[0] = 'T';
+                Delimiter2[0] = '+';
+                Delimiter3[0] = '-';
+                int Page, Salir, N_comment, N_like, Mes, day, hour, minute;
+
+                Salir = 0;
+                Page = 0;
+
+                // The token is read for this id and the "Facebook" network, and it drives every
+                // Graph call below.
+                string token = DarToken.ReadToken(id, "Facebook");
+                var fb = new FacebookClient(token);
+                dynamic myInfo = fb.Get("me");
+
+                string my_Id_userFB = myInfo.id;
+                // The page size of 50 matches the inner loop bound, so each pass visits one whole
+                // page.
+                dynamic data = fb.Get("me/feed?fields=message,from,picture,comments,likes&limit=50");
+                // In January this gives 0, so the window test compares against month 0 and month
+                // 1.
+                Mes = System.DateTime.Now.Month - 1;
+                day = System.DateTime.Now.Day;
+                
+
+                do
+                {
+                // A page with fewer than 50 posts throws on the missing index, and the inner catch
+                // absorbs it.
+                for (int i = 0; i < 50; i++)
+                {
+                    try
+                    {
+                        // Only posts with text whose author is the token's own account are
+                        // considered.
+                        if (data.data[i].message != null && data.data[i].from.id == my_Id_userFB)
+                        {
+                            Message = data.data[i].created_time.ToString().Split(Delimiter); //2015-04-30T15:44:18+0000 
+                            Date = Message[0];
+                            string[] Hour = Message[1].Split(Delimiter2);
+                            string hora1 = Hour[0];
+                            // Splitting the date part on '-' puts the month in minute and the day
+                            // of month in hour.
+                            string[] MinU = Date.Split(Delimiter3);
+                            minute = int.Parse(MinU[1]);
+                            hour = int.Parse(MinU[2]);
+                            Debug.Print("1: " + hour);
+                            Debug.Print("2: " + day);
+                            Debug.Print("3: " + minute);
+                            Debug.Print("4: " + Mes);
+
+
+
+                            // Keeps posts from this month up to today, or from last month on or
+                            // after today's day. For example, on 10 May (Mes 4, day 10), a post
+                            // from 30 April gives minute 4 and hour 30, so it is kept. A post from
+                            // 5 April gives hour 5, so the scan stops.
+                            if ((hour <= day && minute == (Mes + 1)) || (hour >= day && minute == Mes))
+                            {
+                                Debug.Print("OK");
+                            }
+                            else
+                            {
+                                // Ending both loops here still lets the current post be matched
+                                // and updated below.
+                                i = 50;
+                                Salir = 1;
+                                Page = 1;
+                            }
+
+
+                            // The stored Date is compared as text in the form "yyyy-MM-dd
+                            // HH:mm:ss".
+                            string Hour_Date = Date + " " + hora1;
+
+                            string id2;
+
+
+
+                            // The message is HTML-encoded before matching, so the stored Message
+                            // must hold the same encoding.
+                            string msg = HttpUtility.HtmlEncode(data.data[i].message.ToString());
+
+
+
+                            DataSet ds_user1 = new DataSet();
+                            string SQLQuery;
+
+                            SQLQuery = "SELECT Id FROM [Post] WHERE (Id_user = @Id_user) and (Message = @Message) and (Date = @Date) and (SocialNetwork = 'Facebook')";
+                            SqlCommand Cmd2 = new SqlCommand(SQLQuery, Rest.conn);
+                            Cmd2.Parameters.AddWithValue("@Id_user", (object)id ?? DBNull.Value);
+                            Cmd2.Parameters.AddWithValue("@Message", (object)msg ?? DBNull.Value);
+                            Cmd2.Parameters.AddWithValue("@Date", Hour_Date);
+                            SqlDataAdapter Da = new SqlDataAdapter(Cmd2);
+                            Da.Fill(ds_user1);
+
+
+
+                            // When no row matches, Rows[0] throws and the post is skipped.
+                            try
+                            {
+                                id2 = ds_user1.Tables[0].Rows[0]["Id"].ToString();
+                                Debug.Print("Id_post: " + id2);
+                                Da.Dispose();
+
+                                N_comment = (int)data.data[i].comments.count;
+
+                                // A post with no likes object counts as 0 likes.
+                                try
+                                {
+                                    N_like = (int)data.data[i].likes.count;
+                                }
+                                catch (Exception ex)
+                                {
+                                    // Handle the exception.                       
+                                    Console.WriteLine(ex.Message);
+                                    N_like = 0;
+                                }
+
+
+                                String sql = "UPDATE [Post] SET N_Likes=@N_Likes,N_Comments=@N_Comments WHERE (Id = @Id) ";
+                                Debug.Print("Sql: " + sql);
+                                SqlCommand cmd4 = new SqlCommand(sql, Rest.conn);
+                                cmd4.Parameters.AddWithValue("@N_Likes", N_like);
+                                cmd4.Parameters.AddWithValue("@N_Comments", N_comment);
+                                cmd4.Parameters.AddWithValue("@Id", id2);
+                                cmd4.ExecuteNonQuery();
+                            }
+                            catch (Exception ex)
+                            {
+                                Console.WriteLine(ex.Message);
+                            }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine(ex.Message);
+                    }
+                }
+
+                if (Salir == 0)
+                {
+                    try
+                    {
+                        Debug.Print("Paging");
+                        // Only the query string of the next URL is kept and sent again against
+                        // this user's feed. When there is no next link, the exception sets Page
+                        // and stops the loop.
+                        string _next = data.paging.next.ToString();
+                        string[] _paging = _next.Split('?');
+
+                        data = fb.Get(my_Id_userFB + "/feed?" + _paging[1]);
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine(ex.Message);
+                        Page = 1;
+                        Debug.Print("Catch Paging");
+                    }
+                }
+
+                } while (Page == 0);
+
+            }
+            catch (Exception ex)
+                {
+                    Console.WriteLine(ex.Message);
+                }
+                return true;
+            }
+        }
+    }                                                                                                                                      
