@@ -501,16 +501,11 @@ namespace BraneVex
                 Debug.Print("Cont: " + x);
                 Debug.Print("Giorno: " + dd);
 
-                // On the 1st the label for this pass is already built, so gg is set to 31 and then
-                // decremented to 30 at the end of the pass; the next label is the 30th of the
-                // previous month whatever its length, and the 31st is never visited. From 1/3/aa
-                // the next label is 30/2/aa.
+                // On the 1st the label for this pass is already built, so gg is set one past the
+                // last day of the previous month and then decremented at the end of the pass; the
+                // next label is that month's last day. From 1/3/aa the next label is 28/2/aa (or 29).
                 if (gg == 1)
                 {
-                    // Labels such as 30/2 or 31/4 can be produced; they still go through
-                    // Engagement, and its catch turns a failed date conversion into a daily value
-                    // of 0 rather than an exception.
-                    gg = 31;
                     if (mm == 1)
                     {
                         mm = 12;
@@ -520,6 +515,7 @@ namespace BraneVex
                     {
                         mm--;
                     }
+                    gg = DateTime.DaysInMonth(aa, mm) + 1;
                 }
 
                 val = Engagement(id, dd);

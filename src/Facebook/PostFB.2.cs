@@ -163,8 +163,6 @@ namespace BraneVex.Facebook
                                         DateTime dUTCFB;
                                         dUTCFB = Convert.ToDateTime(timeFB[p]);
 
-                                        //aggiunto due ore per il fuso orario
-                                        dUTCFB = dUTCFB.AddHours(2);
                                         timeFB[p] = dUTCFB.ToString();
 
                                         Debug.Print("time: " + timeFB[p]);

@@ -11,7 +11,7 @@ using Twitterizer.Core;
 
 namespace BraneVex.Facebook
 {
-    public class PostFB
+    public partial class PostFB
     {
         //prende i post recenti dal profilo dell'utente
         #region MyPostsPrimeFB

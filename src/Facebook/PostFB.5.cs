@@ -10,7 +10,7 @@ using System.Web;
 
 namespace BraneVex.Facebook
 {
-    public class PostFB
+    public partial class PostFB
     {
         /// <summary>
         /// Returns true once paging ends, even if single posts failed; false only when the token,

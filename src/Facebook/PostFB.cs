@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Data;
 using System.Diagnostics;
 using System.Web;
-using BraneVex.Gen;
 using Facebook;
 
 namespace BraneVex.Facebook
@@ -14,7 +13,7 @@ namespace BraneVex.Facebook
     /// Updates the stored like and comment counts of the user's own Facebook posts, working back
     /// through the feed until a post falls outside the date window.
     /// </summary>
-    public class PostFB
+    public partial class PostFB
     {
         /// <summary>
         /// Always returns true, because every exception is caught and only written to the console.
@@ -51,9 +50,8 @@ namespace BraneVex.Facebook
                 // The page size of 50 matches the inner loop bound, so each pass visits one whole
                 // page.
                 dynamic data = fb.Get("me/feed?fields=message,from,picture,comments,likes&limit=50");
-                // In January this gives 0, so the window test compares against month 0 and month
-                // 1.
-                Mes = System.DateTime.Now.Month - 1;
+                // Last month, December in January.
+                Mes = System.DateTime.Now.AddMonths(-1).Month;
                 day = System.DateTime.Now.Day;
                 
 
@@ -89,7 +87,7 @@ namespace BraneVex.Facebook
                             // after today's day. For example, on 10 May (Mes 4, day 10), a post
                             // from 30 April gives minute 4 and hour 30, so it is kept. A post from
                             // 5 April gives hour 5, so the scan stops.
-                            if ((hour <= day && minute == (Mes + 1)) || (hour >= day && minute == Mes))
+                            if ((hour <= day && minute == System.DateTime.Now.Month) || (hour >= day && minute == Mes))
                             {
                                 Debug.Print("OK");
                             }

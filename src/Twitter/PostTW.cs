@@ -58,7 +58,7 @@ namespace BraneVex.Twitter
                 char[] slash = { '/' };
                 char[] dot = { '.' };
                 //Variabili che mi identificano il mese e il giorno
-                int month = DateTime.Now.Month-1;
+                int month = DateTime.Now.AddMonths(-1).Month;
                 int day = DateTime.Now.Day;
                 //scorro i tweet
                 foreach (var tweets in status.ResponseObject)
@@ -66,11 +66,9 @@ namespace BraneVex.Twitter
                     if (tweets.Text != null)
                     {
                         string message = tweets.Text.ToString();
-                        // CreatedDate is rendered with the current culture, and the split assumes
-                        // "day/month/year hour.minute.second" with one space between date and
-                        // time. A culture that puts the month first, or uses ':' as the time
-                        // separator, throws IndexOutOfRange or swaps day and month.
-                        string[] tms = tweets.CreatedDate.ToString().Split(space);
+                        // CreatedDate is rendered explicitly as "day/month/year hour.minute.second",
+                        // with one space between date and time, whatever the current culture.
+                        string[] tms = tweets.CreatedDate.ToString("dd/MM/yyyy HH.mm.ss", System.Globalization.CultureInfo.InvariantCulture).Split(space);
                         string[] date = tms[0].Split(slash);
                         string day_ = date[0];
                         string month_ = date[1];
@@ -89,7 +87,7 @@ namespace BraneVex.Twitter
                         date02 = DateTimeConvertor.ToIso8601FormattedDateTime(Convert.ToDateTime(date02));
                         string n_sherers= tweets.RetweetCount.ToString();
                         //questo if modifica chiama la funzione che aggiorna solo il numero di condivisioni del post esistente
-                        if ((int.Parse(day_) <= day && int.Parse(month_)==(month+1))||(int.Parse(day_) >= day && int.Parse(month_) == month))
+                        if ((int.Parse(day_) <= day && int.Parse(month_)==DateTime.Now.Month)||(int.Parse(day_) >= day && int.Parse(month_) == month))
                         {
                             DataSet sele = new DataSet();
                             string seleq = "SELECT Id FROM [Post] WHERE (Id_user = @Id_user) and (Message = @Message) and (Date = @Date) and (SocialNetwork = 'Twitter')";
@@ -181,7 +179,7 @@ namespace BraneVex.Twitter
                         //salvo il testo contenuto nell tweets fino ad un massimo di 20 messaggi
                         Text[count] = tweets.Text.ToString();
 
-                        string[] tms = tweets.CreatedDate.ToString().Split(space);
+                        string[] tms = tweets.CreatedDate.ToString("dd/MM/yyyy HH.mm.ss", System.Globalization.CultureInfo.InvariantCulture).Split(space);
 
                         string[] date = tms[0].Split(slash);
                         string day = date[0];
@@ -296,7 +294,7 @@ namespace BraneVex.Twitter
                             //salvo il testo contenuto nell tweets fino ad un massimo di 20 messaggi
                             Text[count] = tweets.Text.ToString();
 
-                            string[] tms = tweets.CreatedDate.ToString().Split(space);
+                            string[] tms = tweets.CreatedDate.ToString("dd/MM/yyyy HH.mm.ss", System.Globalization.CultureInfo.InvariantCulture).Split(space);
 
                             string[] date = tms[0].Split(slash);
                             string day = date[0];
@@ -316,14 +314,17 @@ namespace BraneVex.Twitter
                         }
                     }
                     //eseguo le insert nel log del db
-                    for (int i = 0; i < uploaded; i++)
+                    // Tweets are scanned newest first until one matches the last stored
+                    // message or date. Everything before that match is new. The && means a
+                    // tweet is treated as already stored when either its text or its timestamp
+                    // equals the stored one.
+                    int stored = 0;
+                    while (stored < uploaded && HttpUtility.HtmlEncode(Text[stored]) != log && CreatedTime[stored] != log_tms)
+                        stored++;
+                    // The new tweets are inserted oldest first, as in MyPostsTWPrime, so the
+                    // highest Id marks the newest stored tweet.
+                    for (int i = stored - 1; i >= 0; i--)
                     {
-                        // Tweets are scanned newest first until one matches the last stored
-                        // message or date. Everything before that match is new. The && means a
-                        // tweet is treated as already stored when either its text or its timestamp
-                        // equals the stored one.
-                        if (HttpUtility.HtmlEncode(Text[i]) != log && CreatedTime[i] != log_tms)
-                        {
                             //salvo nella tabella Post le stringhe
                             string send = "INSERT INTO [Post](Id_user,Message,Date,SocialNetwork,N_Likes,N_Comments,N_Shares) values(@Id_user,@Message,@Date,@SocialNetwork,@N_Likes,@N_Comments,@N_Shares)";
                             SqlCommand cmd = new SqlCommand(send, sv.conn);
@@ -334,18 +335,7 @@ namespace BraneVex.Twitter
                             cmd.Parameters.AddWithValue("@N_Likes", 0);
                             cmd.Parameters.AddWithValue("@N_Comments", 0);
                             cmd.Parameters.AddWithValue("@N_Shares", int.Parse(n_sherers[i]));
-                            // The new tweets are inserted newest first, so their Ids run in
-                            // reverse chronological order within this batch. The next run still
-                            // reads the highest Id as its reference, and that row is the oldest of
-                            // the batch.
                             cmd.ExecuteNonQuery();
-                        }
-                        else
-                        {
-                            // This jumps past the loop bound to stop at the first already-stored
-                            // tweet. Older tweets are assumed to be in the database already.
-                            i = uploaded + 1;
-                        }
                     }
                 }
                 catch (Exception ex)
@@ -427,7 +417,7 @@ namespace BraneVex.Twitter
                         img_profile[count]=mentions.User.ProfileImageLocation.ToString();
                         //dati del messaggio
                         Text[count]=mentions.Text.ToString();
-                        string[] tms = mentions.CreatedDate.ToString().Split(space);
+                        string[] tms = mentions.CreatedDate.ToString("dd/MM/yyyy HH.mm.ss", System.Globalization.CultureInfo.InvariantCulture).Split(space);
                         string[] date = tms[0].Split(slash);
                         string day = date[0];
                         string month = date[1];
@@ -541,7 +531,7 @@ namespace BraneVex.Twitter
                             img_profile[count]=mentions.User.ProfileImageLocation.ToString();
                             //dati del messaggio
                             Text[count]=mentions.Text.ToString();
-                            string[] tms = mentions.CreatedDate.ToString().Split(space);
+                            string[] tms = mentions.CreatedDate.ToString("dd/MM/yyyy HH.mm.ss", System.Globalization.CultureInfo.InvariantCulture).Split(space);
                             string[] date = tms[0].Split(slash);
                             string day = date[0];
                             string month = date[1];
@@ -559,12 +549,14 @@ namespace BraneVex.Twitter
                     }
 
                     //eseguo le insert nel log del db
-                    for (int i = 0; i < uploaded; i++)
+                    // This stops at the first mention whose encoded text or ISO date equals
+                    // the newest stored row. The rule is the same as in MyPostsTW.
+                    int stored = 0;
+                    while (stored < uploaded && HttpUtility.HtmlEncode(Text[stored]) != log && CreatedTime[stored] != log_tms)
+                        stored++;
+                    // The new mentions are inserted oldest first, as in MyTagsTWPrime.
+                    for (int i = stored - 1; i >= 0; i--)
                     {
-                        // This stops at the first mention whose encoded text or ISO date equals
-                        // the newest stored row. The rule is the same as in MyPostsTW.
-                        if (HttpUtility.HtmlEncode(Text[i]) != log && CreatedTime[i] != log_tms)
-                        {
                             //salvo nella tabella TagPost le stringhe
                             string send = "INSERT INTO [TagPost](Id_user,Tag,Message,Date,SocialNetwork,Img_Tag) values(@Id_user,@Tag,@Message,@Date,@SocialNetwork,@Img_Tag)";
                             SqlCommand cmd = new SqlCommand(send, sv.conn);
@@ -575,12 +567,6 @@ namespace BraneVex.Twitter
                             cmd.Parameters.AddWithValue("@SocialNetwork", "Twitter");
                             cmd.Parameters.AddWithValue("@Img_Tag", img_profile[i]);
                             cmd.ExecuteNonQuery();
-                        }
-                        else
-                        {
-                            // This forces the loop to exit, so older mentions are not compared.
-                            i = uploaded + 1;
-                        }
                     }
                 }
                 catch (Exception ex)

@@ -41,7 +41,7 @@ namespace BraneVex.Service.Google
                 MyGoogleClass result = js.Deserialize<MyGoogleClass>(cut_ogg);
 
                 
-                int month = DateTime.Now.Month - 1;
+                int month = DateTime.Now.AddMonths(-1).Month;
                 int day = DateTime.Now.Day;
                 char[] delimiterChars = { 'T' };
                 char[] delimiterChars2 = { '-' };
@@ -60,7 +60,7 @@ namespace BraneVex.Service.Google
                     int dy = int.Parse(datemy[2]);
                     int month1 = int.Parse(datemy[1]);
 
-                    if ((dy <= day && month1 == month + 1) || (dy >= day && month1 == month))
+                    if ((dy <= day && month1 == DateTime.Now.Month) || (dy >= day && month1 == month))
                     {
 
                         
