@@ -14,8 +14,8 @@ sleep 1
 export MONO_IOMAP=all
 nohup fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000 > /tmp/branevex-fastcgi.log 2>&1 &
 nginx -p "$PWD/" -c scripts/nginx.conf
-for i in $(seq 60); do
-    curl -s -o /dev/null 'http://127.0.0.1:8080/ServiceRest.svc/ApplauseRate?id=0' && break
+for i in $(seq 120); do
+    curl -sf -o /dev/null 'http://127.0.0.1:8080/ServiceRest.svc/ApplauseRate?id=0' && break
     sleep 1
 done
 echo "Service started: http://127.0.0.1:8080/ServiceRest.svc (example: curl 'http://127.0.0.1:8080/ServiceRest.svc/ApplauseRate?id=1')"
