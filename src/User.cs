@@ -11,26 +11,8 @@ namespace BraneVex
 
         public bool RegisterCompany(string email, string password, string logo, string name, string description)
         {
-            try
-            {
-                service1.OpenConnection();
-                String sSQL = "INSERT INTO [User](Email,Password,Logo,Name,Description) values(@email,@password,@logo,@name,@description)";
-                SqlCommand cmd = new SqlCommand(sSQL, service1.conn);
-                cmd.Parameters.AddWithValue("@email", email ?? "");
-                cmd.Parameters.AddWithValue("@password", password ?? "");
-                cmd.Parameters.AddWithValue("@logo", logo ?? "");
-                cmd.Parameters.AddWithValue("@name", name ?? "");
-                cmd.Parameters.AddWithValue("@description", description ?? "");
-                cmd.ExecuteNonQuery();
-                service1.CloseConnection();
-                return true;
-            }
-            catch (Exception e)
-            {
-                Console.WriteLine(e.Message);
-                service1.CloseConnection();
-                return false;
-            }
+            return Execute("INSERT INTO [User](Email,Password,Logo,Name,Description) values(@email,@password,@logo,@name,@description)",
+                "@email", email, "@password", password, "@logo", logo, "@name", name, "@description", description) > 0;
         }
 
         public string LoginCompany(string email, string password)
@@ -47,23 +29,7 @@ namespace BraneVex
 
         public bool UpdateLogo(string id, string img)
         {
-            try
-            {
-                service1.OpenConnection();
-                String sSQL = "UPDATE [User] SET Logo=@logo WHERE (Id = @id)";
-                SqlCommand cmd = new SqlCommand(sSQL, service1.conn);
-                cmd.Parameters.AddWithValue("@logo", img ?? "");
-                cmd.Parameters.AddWithValue("@id", id ?? "");
-                int updated = cmd.ExecuteNonQuery();
-                service1.CloseConnection();
-                return updated > 0;
-            }
-            catch (Exception e)
-            {
-                Console.WriteLine(e.Message);
-                service1.CloseConnection();
-                return false;
-            }
+            return Execute("UPDATE [User] SET Logo=@logo WHERE (Id = @id)", "@logo", img, "@id", id) > 0;
         }
 
         public string[] GetAvatarUser(string id)
@@ -86,17 +52,39 @@ namespace BraneVex
             return on.ToArray();
         }
 
+        private SqlCommand Command(string sSQL, string[] parameters)
+        {
+            service1.OpenConnection();
+            SqlCommand cmd = new SqlCommand(sSQL, service1.conn);
+            for (int i = 0; i < parameters.Length; i += 2)
+                cmd.Parameters.AddWithValue(parameters[i], parameters[i + 1] ?? "");
+            return cmd;
+        }
+
+        // Rows written by the statement, the parameters given as name, value pairs; 0 when it fails.
+        private int Execute(string sSQL, params string[] parameters)
+        {
+            try
+            {
+                int rows = Command(sSQL, parameters).ExecuteNonQuery();
+                service1.CloseConnection();
+                return rows;
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.Message);
+                service1.CloseConnection();
+                return 0;
+            }
+        }
+
         // First row of the query, the parameters given as name, value pairs; null when there is none.
         private DataRow ReadRow(string sSQL, params string[] parameters)
         {
             try
             {
-                service1.OpenConnection();
                 DataSet userDataSet = new DataSet();
-                SqlCommand cmd = new SqlCommand(sSQL, service1.conn);
-                for (int i = 0; i < parameters.Length; i += 2)
-                    cmd.Parameters.AddWithValue(parameters[i], parameters[i + 1] ?? "");
-                SqlDataAdapter userDataAdapter = new SqlDataAdapter(cmd);
+                SqlDataAdapter userDataAdapter = new SqlDataAdapter(Command(sSQL, parameters));
                 userDataAdapter.Fill(userDataSet);
                 service1.CloseConnection();
                 return userDataSet.Tables[0].Rows.Count > 0 ? userDataSet.Tables[0].Rows[0] : null;
