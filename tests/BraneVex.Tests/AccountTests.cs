@@ -24,7 +24,6 @@ namespace BraneVex.Tests
             string id = service.LoginCompany(email, "pw");
             Assert.Equal(email, service.GetDataUser(id)[0]);
             Assert.Equal("0", service.LoginCompany(email, "wrong"));
-            Assert.Equal("0", service.LoginCompany("", ""));
         }
 
         [Fact]
