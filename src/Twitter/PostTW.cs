@@ -325,17 +325,17 @@ namespace BraneVex.Twitter
                     // highest Id marks the newest stored tweet.
                     for (int i = stored - 1; i >= 0; i--)
                     {
-                            //salvo nella tabella Post le stringhe
-                            string send = "INSERT INTO [Post](Id_user,Message,Date,SocialNetwork,N_Likes,N_Comments,N_Shares) values(@Id_user,@Message,@Date,@SocialNetwork,@N_Likes,@N_Comments,@N_Shares)";
-                            SqlCommand cmd = new SqlCommand(send, sv.conn);
-                            cmd.Parameters.AddWithValue("@Id_user", id);
-                            cmd.Parameters.AddWithValue("@Message", HttpUtility.HtmlEncode(Text[i]));
-                            cmd.Parameters.AddWithValue("@Date", CreatedTime[i]);
-                            cmd.Parameters.AddWithValue("@SocialNetwork", "Twitter");
-                            cmd.Parameters.AddWithValue("@N_Likes", 0);
-                            cmd.Parameters.AddWithValue("@N_Comments", 0);
-                            cmd.Parameters.AddWithValue("@N_Shares", int.Parse(n_sherers[i]));
-                            cmd.ExecuteNonQuery();
+                        //salvo nella tabella Post le stringhe
+                        string send = "INSERT INTO [Post](Id_user,Message,Date,SocialNetwork,N_Likes,N_Comments,N_Shares) values(@Id_user,@Message,@Date,@SocialNetwork,@N_Likes,@N_Comments,@N_Shares)";
+                        SqlCommand cmd = new SqlCommand(send, sv.conn);
+                        cmd.Parameters.AddWithValue("@Id_user", id);
+                        cmd.Parameters.AddWithValue("@Message", HttpUtility.HtmlEncode(Text[i]));
+                        cmd.Parameters.AddWithValue("@Date", CreatedTime[i]);
+                        cmd.Parameters.AddWithValue("@SocialNetwork", "Twitter");
+                        cmd.Parameters.AddWithValue("@N_Likes", 0);
+                        cmd.Parameters.AddWithValue("@N_Comments", 0);
+                        cmd.Parameters.AddWithValue("@N_Shares", int.Parse(n_sherers[i]));
+                        cmd.ExecuteNonQuery();
                     }
                 }
                 catch (Exception ex)
@@ -557,16 +557,16 @@ namespace BraneVex.Twitter
                     // The new mentions are inserted oldest first, as in MyTagsTWPrime.
                     for (int i = stored - 1; i >= 0; i--)
                     {
-                            //salvo nella tabella TagPost le stringhe
-                            string send = "INSERT INTO [TagPost](Id_user,Tag,Message,Date,SocialNetwork,Img_Tag) values(@Id_user,@Tag,@Message,@Date,@SocialNetwork,@Img_Tag)";
-                            SqlCommand cmd = new SqlCommand(send, sv.conn);
-                            cmd.Parameters.AddWithValue("@Id_user", id);
-                            cmd.Parameters.AddWithValue("@Tag", nickname[i]);
-                            cmd.Parameters.AddWithValue("@Message", HttpUtility.HtmlEncode(Text[i]));
-                            cmd.Parameters.AddWithValue("@Date", CreatedTime[i]);
-                            cmd.Parameters.AddWithValue("@SocialNetwork", "Twitter");
-                            cmd.Parameters.AddWithValue("@Img_Tag", img_profile[i]);
-                            cmd.ExecuteNonQuery();
+                        //salvo nella tabella TagPost le stringhe
+                        string send = "INSERT INTO [TagPost](Id_user,Tag,Message,Date,SocialNetwork,Img_Tag) values(@Id_user,@Tag,@Message,@Date,@SocialNetwork,@Img_Tag)";
+                        SqlCommand cmd = new SqlCommand(send, sv.conn);
+                        cmd.Parameters.AddWithValue("@Id_user", id);
+                        cmd.Parameters.AddWithValue("@Tag", nickname[i]);
+                        cmd.Parameters.AddWithValue("@Message", HttpUtility.HtmlEncode(Text[i]));
+                        cmd.Parameters.AddWithValue("@Date", CreatedTime[i]);
+                        cmd.Parameters.AddWithValue("@SocialNetwork", "Twitter");
+                        cmd.Parameters.AddWithValue("@Img_Tag", img_profile[i]);
+                        cmd.ExecuteNonQuery();
                     }
                 }
                 catch (Exception ex)
