@@ -1,5 +1,5 @@
 // Stand-in for the Facebook C# SDK and the Graph API: FacebookClient answers Graph calls from a
-// local JSON file named by the appSetting "FacebookGraphFile" (format in README.md), read afresh
+// local JSON file named by the appSetting "FacebookGraphFile" (format in the repository's README.md), read afresh
 // on every call. Results are Newtonsoft JObjects, used by the callers as dynamic.
 using System;
 using System.Collections.Generic;
