@@ -8,7 +8,7 @@ dotnet build src/BraneVex.csproj > /tmp/branevex-build.log || { cat /tmp/braneve
 for f in Facebook:facebook Twitterizer:twitter GooglePlus:googleplus; do
     [ -f "src/App_Data/${f#*:}.json" ] || cp "stubs/${f%:*}/sample.json" "src/App_Data/${f#*:}.json"
 done
-[ -f /tmp/branevex-nginx.pid ] && kill "$(cat /tmp/branevex-nginx.pid)" 2>/dev/null || true
+pkill -f 'nginx -p .* -c scripts/nginx.conf' || true
 pkill -f fastcgi-mono-server4 || true
 sleep 1
 export MONO_IOMAP=all
@@ -16,6 +16,7 @@ nohup fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000
 nginx -p "$PWD/" -c scripts/nginx.conf
 for i in $(seq 120); do
     curl -sf -o /dev/null 'http://127.0.0.1:8080/ServiceRest.svc/ApplauseRate?id=0' && break
+    [ "$i" = 120 ] && { echo "The service did not answer; see /tmp/branevex-fastcgi.log" >&2; exit 1; }
     sleep 1
 done
 echo "Service started: http://127.0.0.1:8080/ServiceRest.svc (example: curl 'http://127.0.0.1:8080/ServiceRest.svc/ApplauseRate?id=1')"
