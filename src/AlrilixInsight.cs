@@ -31,6 +31,7 @@ namespace BraneVex
             cmd.Parameters.AddWithValue("@id", id ?? String.Empty);
             SqlDataAdapter da = new SqlDataAdapter(cmd);
             da.Fill(tabella);
+            r.CloseConnection();
 
             try
             {
@@ -67,6 +68,7 @@ namespace BraneVex
             cmd.Parameters.AddWithValue("@id", id ?? String.Empty);
             SqlDataAdapter da = new SqlDataAdapter(cmd);
             da.Fill(tabella);
+            r.CloseConnection();
 
             try
             {
@@ -99,6 +101,7 @@ namespace BraneVex
             cmd.Parameters.AddWithValue("@id", id ?? String.Empty);
             SqlDataAdapter da = new SqlDataAdapter(cmd);
             da.Fill(tabella);
+            r.CloseConnection();
 
             try
             {
@@ -133,6 +136,7 @@ namespace BraneVex
             cmd.Parameters.AddWithValue("@id", id ?? String.Empty);
             SqlDataAdapter da = new SqlDataAdapter(cmd);
             da.Fill(tabella);
+            r.CloseConnection();
 
             try
             {
@@ -167,6 +171,7 @@ namespace BraneVex
             cmd.Parameters.AddWithValue("@id", id ?? String.Empty);
             SqlDataAdapter da = new SqlDataAdapter(cmd);
             da.Fill(tabella);
+            r.CloseConnection();
 
             try
             {
@@ -200,6 +205,7 @@ namespace BraneVex
             cmd.Parameters.AddWithValue("@id", id ?? String.Empty);
             SqlDataAdapter da = new SqlDataAdapter(cmd);
             da.Fill(tabella);
+            r.CloseConnection();
 
             try
             {
@@ -235,6 +241,7 @@ namespace BraneVex
             cmd.Parameters.AddWithValue("@id", id ?? String.Empty);
             SqlDataAdapter da = new SqlDataAdapter(cmd);
             da.Fill(tabella);
+            r.CloseConnection();
 
             try
             {
@@ -269,6 +276,7 @@ namespace BraneVex
             cmd.Parameters.AddWithValue("@id", id ?? String.Empty);
             SqlDataAdapter da = new SqlDataAdapter(cmd);
             da.Fill(tabella);
+            r.CloseConnection();
 
             try
             {
@@ -304,6 +312,7 @@ namespace BraneVex
             cmd.Parameters.AddWithValue("@id", id ?? String.Empty);
             SqlDataAdapter da = new SqlDataAdapter(cmd);
             da.Fill(tabella);
+            r.CloseConnection();
 
             try
             {
@@ -364,6 +373,7 @@ namespace BraneVex
             nn.Parameters.AddWithValue("@id", id ?? String.Empty);
             SqlDataAdapter dann = new SqlDataAdapter(nn);
             dann.Fill(n);
+            r.CloseConnection();
 
             for (int i = 0; i < tot_id; i++)
             {
@@ -452,6 +462,7 @@ namespace BraneVex
                 com.Parameters.AddWithValue("@day2", day2);
                 SqlDataAdapter ss = new SqlDataAdapter(com);
                 ss.Fill(like);
+                r.CloseConnection();
                 // SUM over no rows is NULL, which parses as an error, so a day without posts ends
                 // in the catch with app1 still -1.
                 app1 = (float.Parse((like.Tables[0].Rows[0]["somma"]).ToString()));
@@ -459,6 +470,7 @@ namespace BraneVex
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                r.CloseConnection();
                 // app1 is still -1 whenever the parse failed, so a failure here always sets 0; the
                 // else branch is reached only if app1 was already assigned.
                 if (app1 == -1)
@@ -471,9 +483,8 @@ namespace BraneVex
                 }
             }
             Debug.Print("somma: " + app1);
-            // With a fan count of 0, float division gives infinity or NaN instead of an exception,
-            // and that value is returned to the caller.
-            apprate = app1 / app;
+            // With no fans (no Liker row, or a count of 0) there is nobody to engage: 0.
+            apprate = app == 0 ? 0 : app1 / app;
             return apprate;
         }
 
@@ -633,6 +644,7 @@ namespace BraneVex
             nn.Parameters.AddWithValue("@id", id ?? String.Empty);
             SqlDataAdapter dann = new SqlDataAdapter(nn);
             dann.Fill(n);
+            r.CloseConnection();
             // All three loops share one try, so any failure leaves pp partly filled or all null
             // instead of throwing.
             try

@@ -85,6 +85,7 @@ namespace BraneVex
                 mycmd1.Parameters.AddWithValue("@id", id ?? "");
                 SqlDataAdapter da1 = new SqlDataAdapter(mycmd1);
                 da1.Fill(myds1);
+                CloseConnection();
 
 
                     for (int i = 0; i < num; i++)
@@ -124,6 +125,7 @@ namespace BraneVex
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                CloseConnection();
                 return false;
             }
             

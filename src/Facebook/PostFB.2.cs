@@ -26,8 +26,9 @@ namespace BraneVex.Facebook
             SqlCommand cmdDatabaseT;
             SqlDataAdapter da;
 
-            string lastpostFB;
+            string lastpostFB = null;
             string lastdateFB;
+            bool imported = true;
 
 
             try
@@ -48,8 +49,8 @@ namespace BraneVex.Facebook
                     da = new SqlDataAdapter(cmdDatabaseT);
                     da.Fill(ds);
 
-                    // With no stored Facebook post for this user, Rows[0] throws and the outer
-                    // catch runs the first import instead of this incremental one.
+                    // With no stored Facebook post for this user, Rows[0] throws and the catch
+                    // below runs the first import instead of this incremental one.
                     lastpostFB = (ds.Tables[0].Rows[0]["Message"].ToString());
 
 
@@ -133,6 +134,15 @@ namespace BraneVex.Facebook
                                     }
                                     else
                                     {
+                                        // The arrays grow when full, so no new post is lost.
+                                        if (p == postFB.Length)
+                                        {
+                                            Array.Resize(ref postFB, p + 10);
+                                            Array.Resize(ref timeFB, p + 10);
+                                            Array.Resize(ref pictureFB, p + 10);
+                                            Array.Resize(ref likesFB, p + 10);
+                                            Array.Resize(ref commentsFB, p + 10);
+                                        }
 
                                         //prendo il post
                                         postFB[p] = me.data[c].message.ToString();
@@ -141,8 +151,8 @@ namespace BraneVex.Facebook
                                         // "2015-03-01T18:30:00+0000" gives "2015-03-01 18:30:00".
                                         timeFB[p] = dayFB + " " + hourFB;
 
-                                        //prendo i commenti
-                                        commentsFB[p] = (int)me.data[c].comments.count;
+                                        //prendo i commenti (0 when the post has no comments count)
+                                        commentsFB[p] = me.data[c].comments == null ? 0 : (int)me.data[c].comments.count;
 
                                         //prendo i mi piace
                                         try
@@ -187,9 +197,6 @@ namespace BraneVex.Facebook
                                         }
 
 
-                                        // The arrays hold 10 entries; an 11th new post throws on
-                                        // the array index, the inner catch swallows it, and the
-                                        // post is lost.
                                         p++;
 
                                     }
@@ -259,13 +266,12 @@ namespace BraneVex.Facebook
 
                 catch (Exception e)
                 {
-                    // Any failure in the incremental import, not only an empty table, ends up here
-                    // and starts the first import.
+                    // Only an empty table starts the first import; any other failure in the
+                    // incremental import is reported, so stored posts are not inserted twice.
                     Console.WriteLine(e.Message);
                     Debug.Print("Chiamo FB prime");
                     //chiamo la funzione perché sono alla prima iterazione
-                    bool stop;
-                    stop = MyPostsPrimeFB(id);
+                    imported = lastpostFB == null && MyPostsPrimeFB(id);
 
                 }
 
@@ -274,8 +280,8 @@ namespace BraneVex.Facebook
                 s.CloseConnection();
 
 
-                // True is returned even when the first import ran in place of the incremental one.
-                return true;
+                // False when the import failed.
+                return imported;
 
 
             }
@@ -287,7 +293,7 @@ namespace BraneVex.Facebook
 
                 //chiudo connessione
                 s.CloseConnection();
-                // False only when opening the connection or the code after the inner try fails.
+                // False when opening the connection or the code after the inner try fails.
                 return false;
             }
         }

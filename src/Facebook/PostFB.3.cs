@@ -65,10 +65,9 @@ namespace BraneVex.Facebook
                                 String[] valueUser = values[1].Split(sep2);
                                 String valueUserEnd = valueUser[0];
 
-                                // A post without a comments count throws here and is not stored,
-                                // whereas a missing likes count below only leaves the count at
-                                // zero.
-                                int countComments = (int)data.data[j].comments.count;
+                                // A post without a comments count, like one without a likes count
+                                // below, is stored with a count of zero.
+                                int countComments = data.data[j].comments == null ? 0 : (int)data.data[j].comments.count;
 
                                 int countLikes = 0;
                                 try

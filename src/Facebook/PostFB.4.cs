@@ -23,6 +23,8 @@ namespace BraneVex.Facebook
             try
             {
                 con.OpenConnection();
+                string message = null;
+                bool imported = true;
 
                 try 
                 {
@@ -38,10 +40,10 @@ namespace BraneVex.Facebook
                     adapter.Fill(dataset);
 
                     // With no stored row for this user, Rows[0] throws and the catch below runs
-                    // the first-time import instead. Any later failure (token, Graph call, insert)
-                    // also lands there.
+                    // the first-time import instead. A later failure (token, Graph call, insert)
+                    // is reported, so stored posts are not inserted twice.
                     string tag = dataset.Tables[0].Rows[0]["Tag"].ToString();
-                    string message = dataset.Tables[0].Rows[0]["Message"].ToString();
+                    message = dataset.Tables[0].Rows[0]["Message"].ToString();
                     string date = dataset.Tables[0].Rows[0]["Date"].ToString();
                     adapter.Dispose();
 
@@ -82,10 +84,18 @@ namespace BraneVex.Facebook
                                     string fromID = allTaggedPost.data[i].from.id.ToString();
 
                                     // This is one extra Graph call per post, to get the tagger's
-                                    // profile picture URL.
-                                    dynamic dada = fb.Get(fromID + "?fields=picture");
-
-                                    string URLtoPic = dada.picture.data.url.ToString();
+                                    // profile picture URL. When it fails the post is kept without
+                                    // the picture, so it can still be stored or be the stop point.
+                                    string URLtoPic = null;
+                                    try
+                                    {
+                                        dynamic dada = fb.Get(fromID + "?fields=picture");
+                                        URLtoPic = dada.picture.data.url.ToString();
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        Console.WriteLine(e.Message);
+                                    }
 
                                     // created_time "2014-04-10T15:30:00+0000" splits on 'T' into
                                     // "2014-04-10" and "15:30:00+0000", then on '+' into
@@ -189,12 +199,10 @@ namespace BraneVex.Facebook
                 {
                     Console.WriteLine(e.Message);
                     Debug.Print("Chiamo FB prime");
-                    MyTagsPrimeFB(id);
+                    imported = message == null && MyTagsPrimeFB(id);
                 }
-                // This returns true even when the first-time import ran instead of the incremental
-                // refresh.
                 con.CloseConnection();
-                return true;
+                return imported;
             }
             catch (Exception e)
             {

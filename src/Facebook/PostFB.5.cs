@@ -54,9 +54,17 @@ namespace BraneVex.Facebook
                             if (myfeed.data[j].message != null)         //se il messaggio su facebook non è nullo allora scrivi su db
                             {
                                 string frommm = myfeed.data[j].from.id.ToString();
-                                dynamic resultFB = fbClientUser.Get(frommm + "?fields=picture");
-
-                                string fotoProfiloFrom = resultFB.picture.data.url.ToString();
+                                // A tagger whose picture cannot be read still gets the post stored.
+                                string fotoProfiloFrom = null;
+                                try
+                                {
+                                    dynamic resultFB = fbClientUser.Get(frommm + "?fields=picture");
+                                    fotoProfiloFrom = resultFB.picture.data.url.ToString();
+                                }
+                                catch (Exception ex)
+                                {
+                                    Console.WriteLine(ex.Message);
+                                }
 
                                 // created_time is split at 'T' and the time part at '+':
                                 // "2013-05-10T14:30:00+0000" gives day "2013-05-10" and time

@@ -20,7 +20,6 @@ namespace BraneVex.Facebook
 
             try
             {
-                // The connection opened here is never closed in this method.
                 srest.OpenConnection();
 
                 // Read Access Token
@@ -40,11 +39,13 @@ namespace BraneVex.Facebook
                 // selects which token is read.
                 var result = fb.Post("me/feed", messagePost);
 
+                srest.CloseConnection();
                 return true;
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                srest.CloseConnection();
                 return false;
             }
         }

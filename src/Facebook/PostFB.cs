@@ -135,7 +135,7 @@ namespace BraneVex.Facebook
                                 Debug.Print("Id_post: " + id2);
                                 Da.Dispose();
 
-                                N_comment = (int)data.data[i].comments.count;
+                                N_comment = data.data[i].comments == null ? 0 : (int)data.data[i].comments.count;
 
                                 // A post with no likes object counts as 0 likes.
                                 try
@@ -193,10 +193,12 @@ namespace BraneVex.Facebook
 
                 } while (Page == 0);
 
+                Rest.CloseConnection();
             }
             catch (Exception ex)
                 {
                     Console.WriteLine(ex.Message);
+                    Rest.CloseConnection();
                 }
                 return true;
             }

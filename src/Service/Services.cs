@@ -97,10 +97,12 @@ namespace BraneVex.Service
                 cmd.Parameters.AddWithValue("@token", access_token ?? "");
                 cmd.Parameters.AddWithValue("@id", id ?? "");
                 cmd.ExecuteNonQuery();
+                service1.CloseConnection();
                 return true;
             }
             catch(Exception e) {
                 Debug.Print(e.Message);
+                service1.CloseConnection();
                 return false;
                  }
            
@@ -375,6 +377,7 @@ namespace BraneVex.Service
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                service.CloseConnection();
                 return null;
             }
 
@@ -436,6 +439,7 @@ namespace BraneVex.Service
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                service.CloseConnection();
                 return null;
             }
 
@@ -459,11 +463,13 @@ namespace BraneVex.Service
                 cmd1.Parameters.AddWithValue("@service", service ?? "");
                 cmd1.ExecuteNonQuery();
 
+                ser.CloseConnection();
                 return true;
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                ser.CloseConnection();
                 return false;
             }
 
@@ -487,6 +493,7 @@ namespace BraneVex.Service
                     catch (Exception e)
                     {
                         Console.WriteLine(e.Message);
+                        return false;
                     }
             }
 

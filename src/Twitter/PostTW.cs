@@ -120,15 +120,14 @@ namespace BraneVex.Twitter
                         }
                     }
                 }
-                // The outer catch also returns true, so callers cannot tell whether this method
-                // failed. The connection is never closed here.
+                sv.CloseConnection();
                 return true;
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
-                // Errors are only printed, and the result stays true.
-                return true;
+                sv.CloseConnection();
+                return false;
             }
         }
         //MyPostsTWPrime
@@ -216,7 +215,7 @@ namespace BraneVex.Twitter
                         cmd.ExecuteNonQuery();
                     }
                 }
-                // On success the connection is left open. Only the error path closes it.
+                sv.CloseConnection();
                 return true;
             }
             catch (Exception e)
@@ -239,6 +238,8 @@ namespace BraneVex.Twitter
             {
                 //Apre la connessione con il DB remoto
                 sv.OpenConnection();
+                string log = null;
+                bool imported = true;
                 try
                 {
                     //inizio il metodo
@@ -251,8 +252,8 @@ namespace BraneVex.Twitter
                     da_.Fill(select);
                     // The row with the highest Id is taken as the newest stored tweet. With no
                     // rows, Rows[0] throws, and the catch below falls back to MyPostsTWPrime for
-                    // the first load.
-                    string log = select.Tables[0].Rows[0]["Message"].ToString();
+                    // the first load; after any other failure it reports false.
+                    log = select.Tables[0].Rows[0]["Message"].ToString();
                     string log_tms = select.Tables[0].Rows[0]["Date"].ToString();
                     da_.Dispose();
                     //variabili utili
@@ -342,14 +343,13 @@ namespace BraneVex.Twitter
                 {
                     Console.WriteLine(ex.Message);
                     System.Diagnostics.Debug.Print("Chiamo TW prime");
-                    // This is the first-time load. MyPostsTWPrime opens its own connection, and
-                    // its result is ignored.
-                    bool prime = MyPostsTWPrime(id);
+                    // This is the first-time load, only when no tweet is stored yet, so stored
+                    // tweets are not inserted twice. MyPostsTWPrime opens its own connection.
+                    imported = log == null && MyPostsTWPrime(id);
                 }
                 //chiudo la connessione
                 sv.CloseConnection();
-                // The method returns true even when the fallback failed.
-                return true;
+                return imported;
             }
             catch (Exception e)
             {
@@ -452,6 +452,7 @@ namespace BraneVex.Twitter
                         cmd.ExecuteNonQuery();
                     }
                 }
+                sv.CloseConnection();
                 return true;
             }
             catch (Exception e)
@@ -475,19 +476,22 @@ namespace BraneVex.Twitter
             {
                 //Apre la connessione con il DB remoto
                 sv.OpenConnection();
+                string log = null;
+                bool imported = true;
                 try
                 {
                     //inizio il metodo
                     //identifico l'ultimo post inserito nel server cosi da confrontarlo con i post aggiunti nel json
                     DataSet select = new DataSet();
                     // The newest stored mention for this user is the reference point. An empty
-                    // table throws at Rows[0], which triggers the MyTagsTWPrime fallback.
+                    // table throws at Rows[0], which triggers the MyTagsTWPrime fallback; after any
+                    // other failure the method reports false.
                     string seleq_ = "SELECT Id_user,Message,Date FROM [TagPost] WHERE (Id_user = @Id_user) and (SocialNetwork = 'Twitter') ORDER BY Id DESC";
                     SqlCommand cmd1_ = new SqlCommand(seleq_, sv.conn);
                     cmd1_.Parameters.AddWithValue("@Id_user", id);
                     SqlDataAdapter da_ = new SqlDataAdapter(cmd1_);
                     da_.Fill(select);
-                    string log = select.Tables[0].Rows[0]["Message"].ToString();
+                    log = select.Tables[0].Rows[0]["Message"].ToString();
                     string log_tms = select.Tables[0].Rows[0]["Date"].ToString();
                     da_.Dispose();
                     //variabili utili
@@ -573,11 +577,11 @@ namespace BraneVex.Twitter
                 {
                     Console.WriteLine(ex.Message);
                     System.Diagnostics.Debug.Print("Chiamo TW prime");
-                    bool prime=MyTagsTWPrime(id);
+                    imported = log == null && MyTagsTWPrime(id);
                 }
                 //chiudo la connessione
                 sv.CloseConnection();
-                return true;
+                return imported;
             }
             catch (Exception e)
             {
@@ -591,7 +595,7 @@ namespace BraneVex.Twitter
         /// <summary>
         /// Publishes message as a status with the user's stored tokens. It returns true only when
         /// the request result is Success. The database connection is opened but never used for the
-        /// post itself, and it is not closed on the success or failure return paths.
+        /// post itself.
         /// </summary>
         public bool CrossPostingTW(string id,string message)
         {
@@ -622,6 +626,7 @@ namespace BraneVex.Twitter
                     // Any length or duplicate-status limits are enforced by the remote service,
                     // and they come back here as a non-Success result rather than as an exception.
                     var tweetResponse = TwitterStatus.Update(tokens, message);
+                    sv.CloseConnection();
                     if (tweetResponse.Result==RequestResult.Success)
                     {
                         return true;
@@ -635,9 +640,10 @@ namespace BraneVex.Twitter
                 {
                     System.Console.WriteLine(ex.Message);
                     System.Diagnostics.Debug.Print("Errore nel cross posting di TW");
-                    // If posting throws, a full mention load into TagPost is run, and the method
+                    sv.CloseConnection();
+                    // If posting throws, the mentions are synced into TagPost, and the method
                     // still returns false.
-                    bool prime = MyTagsTWPrime(id);
+                    bool prime = MyTagsTW(id);
                     return false;
                 }
             }

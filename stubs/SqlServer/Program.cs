@@ -22,7 +22,8 @@ static class Program
                 default: Console.Error.WriteLine("unknown argument " + args[i]); return 2;
             }
         // SQL Server reads '04/30/2015' as month/day/year; so must PostgreSQL, for every session.
-        var csb = new NpgsqlConnectionStringBuilder(pg) { Options = "-c DateStyle=ISO,MDY" };
+        // Each session holds its own PostgreSQL connection, closed when the session ends.
+        var csb = new NpgsqlConnectionStringBuilder(pg) { Options = "-c DateStyle=ISO,MDY", Pooling = false };
         Session.PgConnectionString = csb.ConnectionString;
 
         for (int tries = 0; ; tries++)

@@ -80,6 +80,7 @@ namespace BraneVex.Tests
             Assert.True(service.DeletePost(id, "Twitter"));
             Assert.Equal(2, service.GetMyPosts(id, "", "0", "10").Count(p => p != null));
             Assert.Equal(new[] { "bob" }, service.GetMyTags(id, "", "0", "10").Where(p => p != null).Select(p => p.Split('+')[0]));
+            Assert.Equal(0, Fixture.SessionsLeftOpen(() => service.DeletePost(id, "Twitter")));
         }
     }
 }

@@ -33,6 +33,13 @@ namespace BraneVex.Tests
             };
         }
 
+        static object WithoutComments(object post)
+        {
+            JObject json = JObject.FromObject(post);
+            json.Remove("comments");
+            return json;
+        }
+
         void Write()
         {
             Fixture.WriteData("FacebookGraphFile", new
@@ -54,20 +61,29 @@ namespace BraneVex.Tests
         {
             for (int i = 1; i <= 12; i++)
                 feed.Add(Post(node, "post " + i, new DateTime(2015, 3, i, 9, 30, 0), i, 0));
+            feed.Add(WithoutComments(Post(node, "no comments", new DateTime(2015, 3, 13), 0, 0)));
             feed.Add(Post(friend, "not mine", new DateTime(2015, 3, 20), 0, 0));
             Write();
             Assert.True(service.MyPostsFB(id));
-            Assert.Equal(12, Fixture.Count(id, "Post", "Facebook"));
+            Assert.Equal(13, Fixture.Count(id, "Post", "Facebook"));
 
-            feed.Add(Post(node, "new 1", new DateTime(2015, 4, 1, 8, 0, 0), 3, 1));
-            feed.Add(Post(node, "new 2", new DateTime(2015, 4, 2, 8, 0, 0), 4, 2));
+            // Eleven new posts, one without a comments count, over two pages of ten.
+            for (int i = 1; i <= 10; i++)
+                feed.Add(Post(node, "new " + i, new DateTime(2015, 4, i, 8, 0, 0), i + 2, i));
+            feed.Add(WithoutComments(Post(node, "new 11", new DateTime(2015, 4, 11, 8, 0, 0), 13, 0)));
             Write();
             Assert.True(service.MyPostsFB(id));
-            Assert.Equal(14, Fixture.Count(id, "Post", "Facebook"));
-            Assert.StartsWith("new 2+-+04/02/2015 10:00:00+-+Facebook+-+http://example.com/new 2.jpg+-+4+-+2+-+0", service.GetMyPosts(id, "", "0", "1")[0]);
+            Assert.Equal(24, Fixture.Count(id, "Post", "Facebook"));
+            Assert.StartsWith("new 11+-+04/11/2015 10:00:00+-+Facebook+-+http://example.com/new 11.jpg+-+13+-+0+-+0", service.GetMyPosts(id, "", "0", "1")[0]);
+            Assert.StartsWith("new 10+-+04/10/2015 10:00:00+-+Facebook+-+http://example.com/new 10.jpg+-+12+-+10+-+0", service.GetMyPosts(id, "", "1", "2")[0]);
 
             Assert.True(service.MyPostsFB(id));
-            Assert.Equal(14, Fixture.Count(id, "Post", "Facebook"));
+            Assert.Equal(24, Fixture.Count(id, "Post", "Facebook"));
+
+            // A token that no longer answers is a failure, and nothing is imported again.
+            Fixture.WriteData("FacebookGraphFile", new { tokens = new { }, nodes = new { } });
+            Assert.False(service.MyPostsFB(id));
+            Assert.Equal(24, Fixture.Count(id, "Post", "Facebook"));
         }
 
         [Fact]
@@ -86,6 +102,7 @@ namespace BraneVex.Tests
             string[] posts = service.GetMyPosts(id, "", "0", "2");
             Assert.EndsWith("+-+10+-+11+-+0", posts[0]);
             Assert.EndsWith("+-+20+-+21+-+0", posts[1]);
+            Assert.Equal(0, Fixture.SessionsLeftOpen(() => service.UpdateMyPostsFB(id)));
         }
 
         [Fact]
@@ -93,15 +110,17 @@ namespace BraneVex.Tests
         {
             for (int i = 1; i <= 5; i++)
                 tagged.Add(Post(friend, "tag " + i, new DateTime(2015, 3, i, 12, 0, 0), 0, 0));
+            // The newest is from a profile whose picture can't be read: stored all the same.
+            tagged.Add(Post("3" + Fixture.Unique(), "stranger", new DateTime(2015, 3, 5, 18, 0, 0), 0, 0));
             Write();
             Assert.True(service.MyTagsFB(id));
-            Assert.Equal(5, Fixture.Count(id, "TagPost", "Facebook"));
-            Assert.Contains("+-+http://example.com/friend.jpg+-+tag 5+-+", service.GetMyTags(id, "", "0", "1")[0]);
+            Assert.Equal(6, Fixture.Count(id, "TagPost", "Facebook"));
+            Assert.Contains("+-+http://example.com/friend.jpg+-+tag 5+-+", service.GetMyTags(id, "", "1", "2")[0]);
 
             tagged.Add(Post(friend, "tag 6", new DateTime(2015, 3, 6, 12, 0, 0), 0, 0));
             Write();
             Assert.True(service.MyTagsFB(id));
-            Assert.Equal(6, Fixture.Count(id, "TagPost", "Facebook"));
+            Assert.Equal(7, Fixture.Count(id, "TagPost", "Facebook"));
         }
 
         [Fact]
@@ -111,6 +130,7 @@ namespace BraneVex.Tests
             Assert.True(service.CrossPostingFB(id, "Hello from BraneVex"));
             Assert.Contains(Fixture.ReadData("FacebookGraphFile")["nodes"][node]["feed"], p => (string)p["message"] == "Hello from BraneVex");
             Assert.False(service.CrossPostingFB(id, ""));
+            Assert.Equal(0, Fixture.SessionsLeftOpen(() => service.CrossPostingFB(id, "Hello " + Fixture.Unique())));
         }
 
         [Fact]
@@ -125,6 +145,11 @@ namespace BraneVex.Tests
         {
             Write();
             Assert.True(service.N_Liker(id, "Facebook"));
+            Assert.Equal(42, Convert.ToInt32(Fixture.Query("SELECT Facebook FROM [Liker] WHERE Id = @p0", id).Rows[0]["Facebook"]));
+
+            // A token that no longer answers leaves the count as it was.
+            Fixture.WriteData("FacebookGraphFile", new { tokens = new { }, nodes = new { } });
+            Assert.False(service.N_Liker(id, "Facebook"));
             Assert.Equal(42, Convert.ToInt32(Fixture.Query("SELECT Facebook FROM [Liker] WHERE Id = @p0", id).Rows[0]["Facebook"]));
         }
     }

@@ -56,6 +56,28 @@ namespace BraneVex.Tests
             return Convert.ToInt32(Query("SELECT COUNT(*) AS n FROM [" + table + "] WHERE Id_user = @p0 AND SocialNetwork = @p1", id, network).Rows[0]["n"]);
         }
 
+        // Connections a job leaves open: the database sessions that three more runs of it add
+        // after a first one. A closed connection goes back to the pool and is used again, so a job
+        // that closes its connections adds none. The pool is emptied first, connections that
+        // earlier jobs left open included, so that it has room to grow. (The SQL Server stand-in
+        // holds one PostgreSQL connection for each session.)
+        public static int SessionsLeftOpen(Action job)
+        {
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            SqlConnection.ClearAllPools();
+            job();
+            int before = Sessions();
+            for (int i = 0; i < 3; i++)
+                job();
+            return Sessions() - before;
+        }
+
+        static int Sessions()
+        {
+            return Convert.ToInt32(Query("SELECT COUNT(*) AS n FROM pg_stat_activity WHERE datname = current_database()").Rows[0]["n"]);
+        }
+
         public static void AddPost(string id, string network, string message, DateTime date, int likes, int comments, int shares)
         {
             Query("INSERT INTO [Post](Id_user,Message,Date,Picture,SocialNetwork,N_Likes,N_Comments,N_Shares) VALUES(@p0,@p1,@p2,'',@p3,@p4,@p5,@p6)",

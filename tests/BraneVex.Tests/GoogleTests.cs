@@ -29,15 +29,21 @@ namespace BraneVex.Tests
         [Fact]
         public void MyPostsGOStoresTheActivitiesThenOnlyTheNewOnes()
         {
+            Fixture.WriteData("GooglePlusDataFile", new Dictionary<string, object> { { person, activities } });
+            Assert.Equal(0, Fixture.SessionsLeftOpen(() => service.MyPostsGO(id)));
+
+            // More than 50 activities, up to the 100 that one request asks for.
+            for (int i = 1; i <= 50; i++)
+                Add("old " + i, new DateTime(2015, 3, 1).AddHours(i), 0, 0, 0);
             Add("first", new DateTime(2015, 4, 1, 9, 0, 0, 123), 1, 2, 3);
             Add("second", new DateTime(2015, 4, 2, 9, 0, 0, 456), 4, 5, 6);
             Assert.True(service.MyPostsGO(id));
-            Assert.Equal(2, Fixture.Count(id, "Post", "Google"));
+            Assert.Equal(52, Fixture.Count(id, "Post", "Google"));
             Assert.Equal("second+-+04/02/2015 11:00:00+-+Google+-++-+4+-+5+-+6", service.GetMyPosts(id, "", "0", "1")[0]);
 
             Add("third", new DateTime(2015, 4, 3), 0, 0, 0);
             Assert.True(service.MyPostsGO(id));
-            Assert.Equal(3, Fixture.Count(id, "Post", "Google"));
+            Assert.Equal(53, Fixture.Count(id, "Post", "Google"));
         }
 
         [Fact]
@@ -51,6 +57,7 @@ namespace BraneVex.Tests
 
             Assert.True(service.UpdateMyPostGo(id));
             Assert.EndsWith("+-+7+-+8+-+9", service.GetMyPosts(id, "", "0", "1")[0]);
+            Assert.Equal(0, Fixture.SessionsLeftOpen(() => service.UpdateMyPostGo(id)));
         }
     }
 }

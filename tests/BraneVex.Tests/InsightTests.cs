@@ -29,6 +29,7 @@ namespace BraneVex.Tests
             Assert.Equal(0f, service.ApplauseRate(empty));
             Assert.Equal(0f, service.ApplauseRateFB(empty));
             Assert.Equal(0f, service.ApplauseRateGO(empty));
+            Assert.Equal(0, Fixture.SessionsLeftOpen(() => service.ApplauseRate(id)));
         }
 
         [Fact]
@@ -84,6 +85,10 @@ namespace BraneVex.Tests
             }
             Assert.Equal(new[] { "100", "High" }, days[0].Split(new[] { "+-+" }, StringSplitOptions.None).Skip(1));
             Assert.Equal(new[] { "20", "Low" }, days[7].Split(new[] { "+-+" }, StringSplitOptions.None).Skip(1));
+
+            // No fans counted yet: every day is 0.
+            Fixture.AddPost(empty, "Twitter", "today", today.AddHours(1), 1, 0, 0);
+            Assert.All(service.Engagement_28(empty), d => Assert.EndsWith("+-+0+-+Low", d));
         }
 
         [Fact]
@@ -114,6 +119,8 @@ namespace BraneVex.Tests
 
             Assert.True(service.UpdatePostsDB(user));
             Assert.Equal(new[] { 1, 1, 1 }, new[] { "Facebook", "Twitter", "Google" }.Select(n => Fixture.Count(user, "Post", n)));
+            // The host makes a ServiceRest for each call.
+            Assert.Equal(0, Fixture.SessionsLeftOpen(() => new ServiceRest().UpdatePostsDB(user)));
         }
     }
 }

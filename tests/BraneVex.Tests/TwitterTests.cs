@@ -53,6 +53,11 @@ namespace BraneVex.Tests
 
             Assert.True(service.MyPostsTW(id));
             Assert.Equal(5, Fixture.Count(id, "Post", "Twitter"));
+
+            // A token that no longer answers is a failure, and nothing is imported again.
+            Fixture.WriteData("TwitterDataFile", new Dictionary<string, object>());
+            Assert.False(service.MyPostsTW(id));
+            Assert.Equal(5, Fixture.Count(id, "Post", "Twitter"));
         }
 
         [Fact]
@@ -68,6 +73,7 @@ namespace BraneVex.Tests
 
             Assert.True(service.UpdateMyPostTW(id));
             Assert.EndsWith("+-+9", service.GetMyPosts(id, "", "0", "1")[0]);
+            Assert.Equal(0, Fixture.SessionsLeftOpen(() => service.UpdateMyPostTW(id)));
         }
 
         [Fact]
@@ -85,6 +91,10 @@ namespace BraneVex.Tests
             Assert.True(service.MyTagsTW(id));
             Assert.True(service.MyTagsTW(id));
             Assert.Equal(4, Fixture.Count(id, "TagPost", "Twitter"));
+
+            Fixture.WriteData("TwitterDataFile", new Dictionary<string, object>());
+            Assert.False(service.MyTagsTW(id));
+            Assert.Equal(4, Fixture.Count(id, "TagPost", "Twitter"));
         }
 
         [Fact]
@@ -94,6 +104,7 @@ namespace BraneVex.Tests
             Assert.True(service.CrossPostingTW(id, "Hello from BraneVex"));
             Assert.Contains(Fixture.ReadData("TwitterDataFile")[token]["timeline"], t => (string)t["text"] == "Hello from BraneVex");
             Assert.False(service.CrossPostingTW(id, ""));
+            Assert.Equal(0, Fixture.SessionsLeftOpen(() => service.CrossPostingTW(id, "Hello " + Fixture.Unique())));
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using System.Data.SqlClient;
 using System.Data;
 using BraneVex.Service;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Net;
 using System.IO;
 using System.Web.Script.Serialization;
@@ -36,7 +37,7 @@ namespace BraneVex.Service.Google
 
                 var js = new JavaScriptSerializer();
                 
-                string cut_ogg = sJSON.Replace("object", "oggetto");
+                string cut_ogg = Regex.Replace(sJSON, "\"object\"\\s*:", "\"oggetto\":");
 
                 MyGoogleClass result = js.Deserialize<MyGoogleClass>(cut_ogg);
 
@@ -104,9 +105,12 @@ namespace BraneVex.Service.Google
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                serv.CloseConnection();
+                return false;
             }
 
 
+            serv.CloseConnection();
             return true;
         }
         public bool MyPostGoPrime(string id) 
@@ -128,15 +132,15 @@ namespace BraneVex.Service.Google
 
                 var js = new JavaScriptSerializer();
 
-                string cut_ogg = sJSON.Replace("object", "oggetto");
+                string cut_ogg = Regex.Replace(sJSON, "\"object\"\\s*:", "\"oggetto\":");
 
                 MyGoogleClass result = js.Deserialize<MyGoogleClass>(cut_ogg);
 
-                string[] title = new string[50];
-                string[] pub = new string[50];
-                string[] comm = new string[50];
-                string[] like = new string[50];
-                string[] share = new string[50];
+                string[] title = new string[result.items.Count];
+                string[] pub = new string[result.items.Count];
+                string[] comm = new string[result.items.Count];
+                string[] like = new string[result.items.Count];
+                string[] share = new string[result.items.Count];
 
                 int count = 0;
                 int count_2 = 0;
@@ -189,6 +193,7 @@ namespace BraneVex.Service.Google
                 return false;
             }
 
+            serv.CloseConnection();
             return true;
         }
 
@@ -200,6 +205,8 @@ namespace BraneVex.Service.Google
             try
             {
                 serv.OpenConnection();
+                string m = null;
+                bool imported = true;
                     try
                     {
                         DataSet myds = new DataSet();
@@ -208,7 +215,7 @@ namespace BraneVex.Service.Google
                         mycmd.Parameters.AddWithValue("@id_user", id ?? "");
                         SqlDataAdapter da = new SqlDataAdapter(mycmd);
                         da.Fill(myds);
-                        string m = myds.Tables[0].Rows[0]["Message"].ToString();
+                        m = myds.Tables[0].Rows[0]["Message"].ToString();
                         string d = myds.Tables[0].Rows[0]["Date"].ToString();
                         da.Dispose();
                         string Id_serv = GetIdGo(id);
@@ -223,15 +230,15 @@ namespace BraneVex.Service.Google
                        
                         var js = new JavaScriptSerializer();
              
-                        string cut_ogg = sJSON.Replace("object", "oggetto");
+                        string cut_ogg = Regex.Replace(sJSON, "\"object\"\\s*:", "\"oggetto\":");
 
                         MyGoogleClass result = js.Deserialize<MyGoogleClass>(cut_ogg);
 
-                        string[] title = new string[50];
-                        string[] pub = new string[50];
-                        string[] comm = new string[50];
-                        string[] like = new string[50];
-                        string[] share = new string[50];
+                        string[] title = new string[result.items.Count];
+                        string[] pub = new string[result.items.Count];
+                        string[] comm = new string[result.items.Count];
+                        string[] like = new string[result.items.Count];
+                        string[] share = new string[result.items.Count];
 
                         int count = 0;
                         int count_2 = 0;
@@ -276,13 +283,15 @@ namespace BraneVex.Service.Google
                     {//prendo tutti i messaggi//
                         Console.WriteLine(e.Message);
                         System.Diagnostics.Debug.Print("Chiamo GO Prime");
-                        bool a = MyPostGoPrime(id);
+                        // The full import is only for a user with no stored Google post; any
+                        // other failure is reported, and the stored posts are not imported again.
+                        imported = m == null && MyPostGoPrime(id);
 
                     }
 
                 serv.CloseConnection();
                 
-                return true;
+                return imported;
             }
             catch (Exception e)
             {
