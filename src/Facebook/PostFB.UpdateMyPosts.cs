@@ -27,7 +27,7 @@ namespace BraneVex.Facebook
             {
                 Rest.OpenConnection();
 
-                string[] Message = new string[10];
+                string[] Created;
                 string Date;
                 char[] Delimiter = new char[1];
                 char[] Delimiter2 = new char[1];
@@ -35,10 +35,10 @@ namespace BraneVex.Facebook
                 Delimiter[0] = 'T';
                 Delimiter2[0] = '+';
                 Delimiter3[0] = '-';
-                int Page, Salir, N_comment, N_like, Mes, day, hour, minute;
+                int done, outOfRange, N_comment, N_like, lastMonth, today, postDay, postMonth;
 
-                Salir = 0;
-                Page = 0;
+                outOfRange = 0;
+                done = 0;
 
                 // The token is read for this id and the "Facebook" network, and it drives every
                 // Graph call below.
@@ -51,8 +51,8 @@ namespace BraneVex.Facebook
                 // page.
                 dynamic data = fb.Get("me/feed?fields=message,from,picture,comments,likes&limit=50");
                 // Last month, December in January.
-                Mes = System.DateTime.Now.AddMonths(-1).Month;
-                day = System.DateTime.Now.Day;
+                lastMonth = System.DateTime.Now.AddMonths(-1).Month;
+                today = System.DateTime.Now.Day;
                 
 
                 do
@@ -67,27 +67,26 @@ namespace BraneVex.Facebook
                         // considered.
                         if (data.data[i].message != null && data.data[i].from.id == my_Id_userFB)
                         {
-                            Message = data.data[i].created_time.ToString().Split(Delimiter); //2015-04-30T15:44:18+0000 
-                            Date = Message[0];
-                            string[] Hour = Message[1].Split(Delimiter2);
+                            Created = data.data[i].created_time.ToString().Split(Delimiter); //2015-04-30T15:44:18+0000 
+                            Date = Created[0];
+                            string[] Hour = Created[1].Split(Delimiter2);
                             string hora1 = Hour[0];
-                            // Splitting the date part on '-' puts the month in minute and the day
-                            // of month in hour.
-                            string[] MinU = Date.Split(Delimiter3);
-                            minute = int.Parse(MinU[1]);
-                            hour = int.Parse(MinU[2]);
-                            Debug.Print("1: " + hour);
-                            Debug.Print("2: " + day);
-                            Debug.Print("3: " + minute);
-                            Debug.Print("4: " + Mes);
+                            // The date part splits on '-' into year, month and day of month.
+                            string[] YearMonthDay = Date.Split(Delimiter3);
+                            postMonth = int.Parse(YearMonthDay[1]);
+                            postDay = int.Parse(YearMonthDay[2]);
+                            Debug.Print("1: " + postDay);
+                            Debug.Print("2: " + today);
+                            Debug.Print("3: " + postMonth);
+                            Debug.Print("4: " + lastMonth);
 
 
 
                             // Keeps posts from this month up to today, or from last month on or
-                            // after today's day. For example, on 10 May (Mes 4, day 10), a post
-                            // from 30 April gives minute 4 and hour 30, so it is kept. A post from
-                            // 5 April gives hour 5, so the scan stops.
-                            if ((hour <= day && minute == System.DateTime.Now.Month) || (hour >= day && minute == Mes))
+                            // after today's day. For example, on 10 May (lastMonth 4, today 10), a
+                            // post from 30 April gives postMonth 4 and postDay 30, so it is kept. A
+                            // post from 5 April gives postDay 5, so the scan stops.
+                            if ((postDay <= today && postMonth == System.DateTime.Now.Month) || (postDay >= today && postMonth == lastMonth))
                             {
                                 Debug.Print("OK");
                             }
@@ -96,8 +95,8 @@ namespace BraneVex.Facebook
                                 // Ending both loops here still lets the current post be matched
                                 // and updated below.
                                 i = 50;
-                                Salir = 1;
-                                Page = 1;
+                                outOfRange = 1;
+                                done = 1;
                             }
 
 
@@ -170,13 +169,13 @@ namespace BraneVex.Facebook
                     }
                 }
 
-                if (Salir == 0)
+                if (outOfRange == 0)
                 {
                     try
                     {
                         Debug.Print("Paging");
                         // Only the query string of the next URL is kept and sent again against
-                        // this user's feed. When there is no next link, the exception sets Page
+                        // this user's feed. When there is no next link, the exception sets done
                         // and stops the loop.
                         string _next = data.paging.next.ToString();
                         string[] _paging = _next.Split('?');
@@ -186,12 +185,13 @@ namespace BraneVex.Facebook
                     catch (Exception ex)
                     {
                         Console.WriteLine(ex.Message);
-                        Page = 1;
+                        done = 1;
                         Debug.Print("Catch Paging");
                     }
                 }
 
-                } while (Page == 0);
+                } while (done == 0);
+
 
                 Rest.CloseConnection();
             }
