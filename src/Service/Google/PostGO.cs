@@ -39,7 +39,7 @@ namespace BraneVex.Service.Google
                 
                 string cut_ogg = Regex.Replace(sJSON, "\"object\"\\s*:", "\"oggetto\":");
 
-                MyGoogleClass result = js.Deserialize<MyGoogleClass>(cut_ogg);
+                ActivityFeed result = js.Deserialize<ActivityFeed>(cut_ogg);
 
                 
                 int month = DateTime.Now.AddMonths(-1).Month;
@@ -47,7 +47,7 @@ namespace BraneVex.Service.Google
                 char[] delimiterChars = { 'T' };
                 char[] delimiterChars2 = { '-' };
 
-                foreach (CustomObject postGo in result.items)
+                foreach (Activity postGo in result.items)
                 {
                     string Message = postGo.title;
 
@@ -134,7 +134,7 @@ namespace BraneVex.Service.Google
 
                 string cut_ogg = Regex.Replace(sJSON, "\"object\"\\s*:", "\"oggetto\":");
 
-                MyGoogleClass result = js.Deserialize<MyGoogleClass>(cut_ogg);
+                ActivityFeed result = js.Deserialize<ActivityFeed>(cut_ogg);
 
                 string[] title = new string[result.items.Count];
                 string[] pub = new string[result.items.Count];
@@ -143,27 +143,25 @@ namespace BraneVex.Service.Google
                 string[] share = new string[result.items.Count];
 
                 int count = 0;
-                int count_2 = 0;
 
-                foreach (CustomObject postFb in result.items)
+                foreach (Activity postGo in result.items)
                 {
-                    title[count] = postFb.title;
+                    title[count] = postGo.title;
 
-                    comm[count] = postFb.oggetto.replies.totalItems;
-                    like[count] = postFb.oggetto.plusoners.totalItems;
-                    share[count] = postFb.oggetto.resharers.totalItems;
-                    pub[count] = postFb.published;
+                    comm[count] = postGo.oggetto.replies.totalItems;
+                    like[count] = postGo.oggetto.plusoners.totalItems;
+                    share[count] = postGo.oggetto.resharers.totalItems;
+                    pub[count] = postGo.published;
                     count++;
-                    count_2 = count_2 + 1;
 
                     
                 }
 
-                for (int i = count_2 - 1; i >= 0; i--)
+                for (int i = count - 1; i >= 0; i--)
                 {
 
 
-                    if ((Object)title[i] != null && title[i] != "")
+                    if (title[i] != null && title[i] != "")
                     {
                         string sql = "INSERT INTO [Post](Id_user,Message,Date,SocialNetwork,N_Likes,N_Comments,N_Shares) values(@id_user,@message,@date,'Google',@likes,@comments,@shares)";
 
@@ -232,7 +230,7 @@ namespace BraneVex.Service.Google
              
                         string cut_ogg = Regex.Replace(sJSON, "\"object\"\\s*:", "\"oggetto\":");
 
-                        MyGoogleClass result = js.Deserialize<MyGoogleClass>(cut_ogg);
+                        ActivityFeed result = js.Deserialize<ActivityFeed>(cut_ogg);
 
                         string[] title = new string[result.items.Count];
                         string[] pub = new string[result.items.Count];
@@ -241,8 +239,7 @@ namespace BraneVex.Service.Google
                         string[] share = new string[result.items.Count];
 
                         int count = 0;
-                        int count_2 = 0;
-                        foreach (CustomObject postGl in result.items)
+                        foreach (Activity postGl in result.items)
                         {
                             title[count] = postGl.title;
 
@@ -251,11 +248,11 @@ namespace BraneVex.Service.Google
                             share[count] = postGl.oggetto.resharers.totalItems;//shares
                             pub[count] = postGl.published;
                             count++;
-                            count_2 = count_2 + 1;
                             
                         }
 
-                        for (int i = 0; i < count_2; i++)
+                        for (int i = 0; i < count; i++)
+
                         {
                             if (!(HttpUtility.HtmlEncode(title[i]) == m || pub[i] == d))
                             {
