@@ -38,9 +38,7 @@ namespace BraneVex.Twitter
                 //variabili utili
                 //str_tk array di chiavi che contiene access token nel campo 0, access token secret nel campo 1
                 char[] stringSeparatorsTk = { ';' };          
-                var str_tk = new string[20];//array di chiavi
-                // The 20-element allocation above is discarded, because Split returns a new array.
-                str_tk = check.ReadToken(id, "Twitter").Split(stringSeparatorsTk);
+                var str_tk = check.ReadToken(id, "Twitter").Split(stringSeparatorsTk);//array di chiavi
                 string AccessToken_tw=str_tk[0];//access token di twitter
                 string AccessTokenSecret_tw = str_tk[1];//access token secret di twitter
                 var tokens = new OAuthTokens();//crea variabile che contiene le chiavi di sicurezza
@@ -145,8 +143,7 @@ namespace BraneVex.Twitter
                 //variabili utili
                 //str_tk array di chiavi che contiene access token nel campo 0, access token secret nel campo 1
                 char[] stringSeparatorsTk = { ';' };          
-                var str_tk = new string[20];//array di chiavi
-                str_tk = check.ReadToken(id, "Twitter").Split(stringSeparatorsTk);
+                var str_tk = check.ReadToken(id, "Twitter").Split(stringSeparatorsTk);//array di chiavi
                 string AccessToken_tw = str_tk[0];//access token di twitter
                 string AccessTokenSecret_tw = str_tk[1];//access token secret di twitter
                 string[] Text = new string[20];//array di stringhe contiene i messaggi pubblicati dall'utente (max 20)
@@ -259,8 +256,7 @@ namespace BraneVex.Twitter
                     //variabili utili
                     //str_tk array di chiavi che contiene access token nel campo 0, access token secret nel campo 1
                     char[] stringSeparatorsTk = { ';' };          
-                    var str_tk = new string[20];//array di chiavi
-                    str_tk = check.ReadToken(id, "Twitter").Split(stringSeparatorsTk);
+                    var str_tk = check.ReadToken(id, "Twitter").Split(stringSeparatorsTk);//array di chiavi
                     string AccessToken_tw = str_tk[0];//access token di twitter
                     string AccessTokenSecret_tw = str_tk[1];//access token secret di twitter
                     string[] Text = new string[20];//array di stringhe contiene i messaggi pubblicati dall'utente (max 20)
@@ -269,7 +265,6 @@ namespace BraneVex.Twitter
                     var tokens = new OAuthTokens();//crea variabile che contiene le chiavi di sicurezza
                     int count = 0;
                     int uploaded = 0;
-                    int[] likescount = new int[20];
 
                     //separatori stringe
                     char[] space = { ' ' };
@@ -376,8 +371,7 @@ namespace BraneVex.Twitter
                 //variabili utili
                 //str_tk array di chiavi che contiene access token nel campo 0, access token secret nel campo 1
                 char[] stringSeparatorsTk = { ';' };
-                var str_tk = new string[20];//array di chiavi
-                str_tk = check.ReadToken(id, "Twitter").Split(stringSeparatorsTk);
+                var str_tk = check.ReadToken(id, "Twitter").Split(stringSeparatorsTk);//array di chiavi
                 string AccessToken_tw = str_tk[0];//access token di twitter
                 string AccessTokenSecret_tw = str_tk[1];//access token secret di twitter
                 string[] nickname = new string[20];//array di stringa contiene i nickname dell'utente
@@ -497,16 +491,13 @@ namespace BraneVex.Twitter
                     //variabili utili
                     //str_tk array di chiavi che contiene access token nel campo 0, access token secret nel campo 1
                     char[] stringSeparatorsTk = { ';' };
-                    var str_tk = new string[20];//array di chiavi
-                    str_tk = check.ReadToken(id, "Twitter").Split(stringSeparatorsTk);
+                    var str_tk = check.ReadToken(id, "Twitter").Split(stringSeparatorsTk);//array di chiavi
                     string AccessToken_tw = str_tk[0];//access token di twitter
                     string AccessTokenSecret_tw = str_tk[1];//access token secret di twitter
                     string[] nickname = new string[20];//array di stringa contiene i nickname dell'utente
                     string[] img_profile = new string[20];//array di stringa contiene l'indirizzo delle foto dei tag
                     string[] Text = new string[20];//array di stringhe contiene i messaggi pubblicati dall'utente (max 20)
                     string[] CreatedTime = new string[20];//array di stringhe contiene i timestamop associati ai messaggi
-                    // Tag is never filled in; the Tag column takes nickname.
-                    string[] Tag = new string[20];
                     var tokens = new OAuthTokens();//crea variabile che contiene le chiavi di sicurezza
                     int count = 0;
                     int uploaded = 0;
@@ -610,8 +601,7 @@ namespace BraneVex.Twitter
                     //variabili utili
                     //str_tk array di chiavi che contiene access token nel campo 0, access token secret nel campo 1
                     char[] stringSeparatorsTk = { ';' };          
-                    var str_tk = new string[20];//array di chiavi
-                    str_tk = check.ReadToken(id, "Twitter").Split(stringSeparatorsTk);
+                    var str_tk = check.ReadToken(id, "Twitter").Split(stringSeparatorsTk);//array di chiavi
                     string AccessToken_tw = str_tk[0];//access token di twitter
                     string AccessTokenSecret_tw = str_tk[1];//access token secret di twitter
                     var tokens = new OAuthTokens();//crea variabile che contiene le chiavi di sicurezza
@@ -643,7 +633,7 @@ namespace BraneVex.Twitter
                     sv.CloseConnection();
                     // If posting throws, the mentions are synced into TagPost, and the method
                     // still returns false.
-                    bool prime = MyTagsTW(id);
+                    MyTagsTW(id);
                     return false;
                 }
             }
