@@ -37,7 +37,7 @@ namespace BraneVex.Facebook
 
                 // Posting to "me/feed" targets the account that owns the token, so the id only
                 // selects which token is read.
-                var result = fb.Post("me/feed", messagePost);
+                fb.Post("me/feed", messagePost);
 
                 srest.CloseConnection();
                 return true;

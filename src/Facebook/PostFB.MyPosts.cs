@@ -45,7 +45,7 @@ namespace BraneVex.Facebook
                     // where the walk through the feed must stop.
                     commandStrLC = string.Format("SELECT Id_user,Message,Date FROM [Post] WHERE (Id_user = @id) and (SocialNetwork = 'Facebook') ORDER BY Date DESC");
                     cmdDatabaseT = new SqlCommand(commandStrLC, s.conn);
-                    cmdDatabaseT.Parameters.AddWithValue("@id", (object)id ?? string.Empty);
+                    cmdDatabaseT.Parameters.AddWithValue("@id", id ?? string.Empty);
                     da = new SqlDataAdapter(cmdDatabaseT);
                     da.Fill(ds);
 
@@ -71,7 +71,7 @@ namespace BraneVex.Facebook
 
                     //prendo i dati dalla chiamata
                     dynamic myInfo = fb.Get("me");
-                    string nodeFB = (string)myInfo.id;
+                    string nodeFB = myInfo.id;
 
                     dynamic me = fb.Get("me/feed?fields=message,from,picture,comments,likes&limit=10");
 
@@ -250,10 +250,10 @@ namespace BraneVex.Facebook
                         SqlCommand cmdDatabaseItemF = new SqlCommand(commandItemStrF, s.conn);
                         // The null checks turn a missing value into an empty string, so no
                         // parameter is sent without a value.
-                        cmdDatabaseItemF.Parameters.AddWithValue("@id", (object)id ?? string.Empty);
-                        cmdDatabaseItemF.Parameters.AddWithValue("@message", (object)HttpUtility.HtmlEncode(postFB[k]) ?? string.Empty);
-                        cmdDatabaseItemF.Parameters.AddWithValue("@date", (object)timeFB[k] ?? string.Empty);
-                        cmdDatabaseItemF.Parameters.AddWithValue("@picture", (object)pictureFB[k] ?? string.Empty);
+                        cmdDatabaseItemF.Parameters.AddWithValue("@id", id ?? string.Empty);
+                        cmdDatabaseItemF.Parameters.AddWithValue("@message", HttpUtility.HtmlEncode(postFB[k]) ?? string.Empty);
+                        cmdDatabaseItemF.Parameters.AddWithValue("@date", timeFB[k] ?? string.Empty);
+                        cmdDatabaseItemF.Parameters.AddWithValue("@picture", pictureFB[k] ?? string.Empty);
                         cmdDatabaseItemF.Parameters.AddWithValue("@socialNetwork", "Facebook");
                         cmdDatabaseItemF.Parameters.AddWithValue("@likes", likesFB[k]);
                         cmdDatabaseItemF.Parameters.AddWithValue("@comments", commentsFB[k]);

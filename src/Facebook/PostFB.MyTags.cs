@@ -42,7 +42,6 @@ namespace BraneVex.Facebook
                     // With no stored row for this user, Rows[0] throws and the catch below runs
                     // the first-time import instead. A later failure (token, Graph call, insert)
                     // is reported, so stored posts are not inserted twice.
-                    string tag = dataset.Tables[0].Rows[0]["Tag"].ToString();
                     message = dataset.Tables[0].Rows[0]["Message"].ToString();
                     string date = dataset.Tables[0].Rows[0]["Date"].ToString();
                     adapter.Dispose();
@@ -89,8 +88,8 @@ namespace BraneVex.Facebook
                                     string URLtoPic = null;
                                     try
                                     {
-                                        dynamic dada = fb.Get(fromID + "?fields=picture");
-                                        URLtoPic = dada.picture.data.url.ToString();
+                                        dynamic tagger = fb.Get(fromID + "?fields=picture");
+                                        URLtoPic = tagger.picture.data.url.ToString();
                                     }
                                     catch (Exception e)
                                     {

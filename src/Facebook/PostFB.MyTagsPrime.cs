@@ -37,7 +37,7 @@ namespace BraneVex.Facebook
                 int b = 0;
                 char[] delimiterChars = { 'T' };
                 char[] delimiter = { '+' };
-                string imgTAg = null;
+                string postPicture = null;
 
 
                 while (b == 0)
@@ -53,12 +53,12 @@ namespace BraneVex.Facebook
                         {
                             if (myfeed.data[j].message != null)         //se il messaggio su facebook non è nullo allora scrivi su db
                             {
-                                string frommm = myfeed.data[j].from.id.ToString();
+                                string fromId = myfeed.data[j].from.id.ToString();
                                 // A tagger whose picture cannot be read still gets the post stored.
                                 string fotoProfiloFrom = null;
                                 try
                                 {
-                                    dynamic resultFB = fbClientUser.Get(frommm + "?fields=picture");
+                                    dynamic resultFB = fbClientUser.Get(fromId + "?fields=picture");
                                     fotoProfiloFrom = resultFB.picture.data.url.ToString();
                                 }
                                 catch (Exception ex)
@@ -83,11 +83,11 @@ namespace BraneVex.Facebook
                                 {
                                     if (myfeed.data[j].picture != null)
                                     {
-                                        imgTAg = myfeed.data[j].picture.ToString();
+                                        postPicture = myfeed.data[j].picture.ToString();
                                     }
                                     else
                                     {
-                                        imgTAg = null;
+                                        postPicture = null;
                                     }
 
 
@@ -95,7 +95,7 @@ namespace BraneVex.Facebook
                                 catch (Exception ex)
                                 {
                                     Console.WriteLine(ex.Message);
-                                    imgTAg = null;
+                                    postPicture = null;
                                 }
 
                                 string tagFrom = myfeed.data[j].from.name.ToString();
@@ -112,7 +112,7 @@ namespace BraneVex.Facebook
                                 cmd.Parameters.AddWithValue("@Tag", tagFrom ?? "");
                                 cmd.Parameters.AddWithValue("@Message", messageFb ?? "");
                                 cmd.Parameters.AddWithValue("@Date", dayOne + " " + timeOne);
-                                cmd.Parameters.AddWithValue("@Picture", imgTAg ?? "");
+                                cmd.Parameters.AddWithValue("@Picture", postPicture ?? "");
                                 cmd.Parameters.AddWithValue("@SocialNetwork", "Facebook");
                                 cmd.Parameters.AddWithValue("@Img_Tag", fotoProfiloFrom ?? "");
                                 cmd.ExecuteNonQuery();
