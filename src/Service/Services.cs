@@ -32,7 +32,7 @@ namespace BraneVex.Service
                 service1.CloseConnection();
                 
 
-                avatar(id, access_token, url,service);
+                InsertAvatar(id, access_token, url,service);
                 return true;
             }
             else
@@ -44,7 +44,7 @@ namespace BraneVex.Service
                 cmd.Parameters.AddWithValue("@id", id ?? "");
                 cmd.ExecuteNonQuery();
                 service1.CloseConnection();
-                avatars(id, access_token, url,service);
+                UpdateAvatar(id, access_token, url,service);
                 
                 return true;
             }
@@ -136,7 +136,7 @@ namespace BraneVex.Service
 
         }
 
-        private void avatar(String id, String token, String url, String service)
+        private void InsertAvatar(String id, String token, String url, String service)
         {
             Console.WriteLine(url);
             try
@@ -192,7 +192,7 @@ namespace BraneVex.Service
           
         }
 
-        private void avatars(String id, String token, String url, String service)
+        private void UpdateAvatar(String id, String token, String url, String service)
         {
             Console.WriteLine(url);
             try
@@ -308,10 +308,10 @@ namespace BraneVex.Service
             userDataAdapter.Fill(userDataSet);
             try
             {
-                string example = userDataSet.Tables[0].Rows[0][service].ToString();
+                string token = userDataSet.Tables[0].Rows[0][service].ToString();
                 userDataAdapter.Dispose();
                 service1.CloseConnection();
-                return example; //ID ENCONTRADO
+                return token;
             }
             catch (Exception e)
             {
@@ -502,14 +502,14 @@ namespace BraneVex.Service
                 try
                 {
                     string[] words = token.Split(delimiterChars);
-                    String acessToke=words[0];
-                    String acessSecret=words[1];
+                    String accessToken=words[0];
+                    String accessSecret=words[1];
 
                     OAuthTokens access = new OAuthTokens();
                     access.ConsumerKey = "YOUR_TWITTER_CONSUMER_KEY";
                     access.ConsumerSecret = "YOUR_TWITTER_CONSUMER_SECRET";
-                    access.AccessToken = acessToke;
-                    access.AccessTokenSecret = acessSecret;
+                    access.AccessToken = accessToken;
+                    access.AccessTokenSecret = accessSecret;
 
                     TwitterResponse<TwitterUserCollection> responseFollowers = TwitterFriendship.Followers(access);
                     result=responseFollowers.ResponseObject.Count;
