@@ -409,13 +409,12 @@ namespace BraneVex
             // of the method. A null data throws before any query runs.
             string[] date = data.ToString().Split(c);
             string gg = date[0];
-            string gg1 = date[0];
             string mm = date[1];
             string aa = date[2];
             // The two strings bound the whole day from 00:00:00 to 23:59:59 and are converted in
             // SQL with style 102; single-digit day or month values are passed as they are.
             string day = aa + "-" + mm + "-" + gg + " 00:00:00";
-            string day2 = aa + "-" + mm + "-" + gg1 + " 23:59:59";
+            string day2 = aa + "-" + mm + "-" + gg + " 23:59:59";
 
             ServiceRest r = new ServiceRest();
 
@@ -495,7 +494,7 @@ namespace BraneVex
         /// <returns>engagement dettaglio</returns>
         public String[] Engagement_28(string id)
         {
-            string[] username = new string[28];
+            string[] days = new string[28];
             int mm = DateTime.Now.Month;
             int gg = DateTime.Now.Day;
             int aa = DateTime.Now.Year;
@@ -531,7 +530,7 @@ namespace BraneVex
 
                 val = Engagement(id, dd);
                 Debug.Print("val: " + val.ToString());
-                // Engagement never returns -1 in the code shown, so every pass stores a value and
+                // Engagement never returns -1, so every pass stores a value and
                 // x advances each time.
                 if (val != -1)
                 {
@@ -561,7 +560,7 @@ namespace BraneVex
 
                     // The day label and the value are joined with 'T' so the second loop can split
                     // them apart again; this depends on the label containing only digits and '/'.
-                    username[x] = dd + "T" + val;
+                    days[x] = dd + "T" + val;
                     x++;
                 }
                 gg--;
@@ -573,7 +572,7 @@ namespace BraneVex
             {
                 // Entries are read back in the order they were stored, today first, so index 0 is
                 // the current day.
-                string[] v = username[i].Split(c);
+                string[] v = days[i].Split(c);
                 if (diff != 0)
                 {
                     // If all 28 values are equal, diff is 0 and every day gets 0 and Low instead
@@ -587,14 +586,14 @@ namespace BraneVex
                 Debug.Print("val2: " + val.ToString());
                 if (val <= 50)
                 {
-                    username[i] = v[0] + "+-+" + Math.Round((double)val, 2) + "+-+Low";
+                    days[i] = v[0] + "+-+" + Math.Round(val, 2) + "+-+Low";
                 }
                 else
                 {
-                    username[i] = v[0] + "+-+" + Math.Round((double)val, 2) + "+-+High";
+                    days[i] = v[0] + "+-+" + Math.Round(val, 2) + "+-+High";
                 }
             }
-            return username;
+            return days;
         }
 
         /// <summary>
