@@ -7,7 +7,6 @@ using BraneVex.Service;
 using BraneVex.Service.Google;
 using BraneVex.Facebook;
 using BraneVex.Twitter;
-using BraneVex;
 using System.Web.Configuration;
 
 
@@ -100,16 +99,16 @@ namespace BraneVex
                         for (int i = 0; i < num; i++)
                         {
                             PostFB fb = new PostFB();
-                            bool a_1 = fb.MyPostsFB(Id_user[i]);
-                            bool a_2 = fb.MyTagsFB(Id_user[i]);
-                            bool a_3 = fb.UpdateMyPostsFB(Id_user[i]);
+                            fb.MyPostsFB(Id_user[i]);
+                            fb.MyTagsFB(Id_user[i]);
+                            fb.UpdateMyPostsFB(Id_user[i]);
                             Twitter.PostTW tw = new Twitter.PostTW();
-                            bool a_4 = tw.MyPostsTW(Id_user[i]);
-                            bool a_5 = tw.MyTagsTW(Id_user[i]);
-                            bool a_6 = tw.UpdateMyPostTW(Id_user[i]);
+                            tw.MyPostsTW(Id_user[i]);
+                            tw.MyTagsTW(Id_user[i]);
+                            tw.UpdateMyPostTW(Id_user[i]);
                             Service.Google.PostGO go = new Service.Google.PostGO();
-                            bool a_7 = go.MyPostsGO(Id_user[i]);
-                            bool a_8 = go.UpdateMyPostGo(Id_user[i]);
+                            go.MyPostsGO(Id_user[i]);
+                            go.UpdateMyPostGo(Id_user[i]);
                          }
                     }
                     catch (Exception e)
@@ -135,43 +134,36 @@ namespace BraneVex
         public bool RegisterCompany(string email, string password, string logo, string name, string description)
         {
 
-            User neww = new User();
-            bool a = neww.RegisterCompany(email, password, logo, name, description);
-            return a;
+            User user = new User();
+            return user.RegisterCompany(email, password, logo, name, description);
 
         }
 
         public string LoginCompany(string email, string password) //restituisce id
         {
 
-            User neww = new User();
-            string a = neww.LoginCompany(email, password);
-            return a;
+            User user = new User();
+            return user.LoginCompany(email, password);
 
         }
 
         public bool InsertToken(string id, string access_token, string service, string url)
         {
             Services s = new Services();
-            bool a = s.InsertToken(id, access_token, service, url);
-
-            return a;
+            return s.InsertToken(id, access_token, service, url);
         }
 
         public string[] GetPublicPage(string id, string service)
         {
             Services s = new Services();
-            string[] a = s.GetPublicPage(id, service);
-            return a;
+            return s.GetPublicPage(id, service);
 
         }
 
         public bool InsertTokenPage(string id, string access_token, string service)
         {
             Services s = new Services();
-            bool a = s.InsertTokenPage(id, access_token, service);
-
-            return a;
+            return s.InsertTokenPage(id, access_token, service);
 
         }
 
@@ -179,30 +171,26 @@ namespace BraneVex
         public string[] GetDataUser(string id)
         {
             User d = new User();
-            string[] a = d.GetDataUser(id);
-            return a;
+            return d.GetDataUser(id);
         }
 
 
         public string[] GetServiceOn(string id)
         {
             User d = new User();
-            string[] a = d.GetServiceOn(id);
-            return a;
+            return d.GetServiceOn(id);
         }
 
         public string[] GetAvatarUser(string id)
         {
            User d = new User();
-           string[] a = d.GetAvatarUser(id);
-            return a;
+           return d.GetAvatarUser(id);
         }
 
         public bool UpdateLogo(string id,string img)
         {
             User d = new User();
-            bool a = d.UpdateLogo(id, img);
-            return a;
+            return d.UpdateLogo(id, img);
         }
 
 
@@ -210,36 +198,31 @@ namespace BraneVex
         public bool DeleteToken(string id, string service)
         {
             Services s = new Services();
-            bool a = s.DeleteToken(id, service);
-            return a;
+            return s.DeleteToken(id, service);
         }
 
         public string[] GetMyPosts(string id, string where, string start_offset, string end_offset)
         {
             Services s = new Services();
-            string[] a = s.GetMyPosts(id, where, start_offset, end_offset);
-            return a;
+            return s.GetMyPosts(id, where, start_offset, end_offset);
         }
 
         public string[] GetMyTags(string id, string where, string start_offset, string end_offset)
         {
             Services s = new Services();
-            string[] a = s.GetMyTags(id, where, start_offset, end_offset);
-            return a;
+            return s.GetMyTags(id, where, start_offset, end_offset);
         }
 
         public bool UpdateMyPostsFB(string id)
         {
             PostFB s = new PostFB();
-            bool a = s.UpdateMyPostsFB(id);
-            return a;
+            return s.UpdateMyPostsFB(id);
         }
 
         public bool MyPostsFB(string id)
         {
             PostFB s = new PostFB();
-            bool a = s.MyPostsFB(id);
-            return a;
+            return s.MyPostsFB(id);
         }
 
 
@@ -247,72 +230,62 @@ namespace BraneVex
         public bool UpdateMyPostTW(string id)
         {
             PostTW s = new PostTW();
-            bool a = s.UpdateMyPostTW(id);
-            return a;
+            return s.UpdateMyPostTW(id);
         }
 
         public bool MyPostsTW(string id)
         {
             PostTW s = new PostTW();
-            bool a = s.MyPostsTW(id);
-            return a;
+            return s.MyPostsTW(id);
         }
 
         public bool UpdateMyPostGo(string id)
         {
             PostGO s = new PostGO();
-            bool a = s.UpdateMyPostGo(id);
-            return a;
+            return s.UpdateMyPostGo(id);
         }
 
         public bool MyPostsGO(string id)
         {
             PostGO s = new PostGO();
-            bool a = s.MyPostsGO(id);
-            return a;
+            return s.MyPostsGO(id);
         }
 
         public bool MyTagsFB(string id)
         {
             PostFB s = new PostFB();
-            bool a = s.MyTagsFB(id);
-            return a;
+            return s.MyTagsFB(id);
         }
 
         public bool MyTagsTW(string id)
         {
             PostTW s = new PostTW();
-            bool a = s.MyTagsTW(id);
-            return a;
+            return s.MyTagsTW(id);
         }
 
         public bool CrossPostingTW(string id, string message)
         {
             PostTW s = new PostTW();
-            bool a = s.CrossPostingTW(id,message);
-            return a;
+            return s.CrossPostingTW(id,message);
         }
 
         public bool CrossPostingFB(string id, string message)
         {
             PostFB s = new PostFB();
-            bool a = s.CrossPostingFB(id, message);
-            return a;
+            return s.CrossPostingFB(id, message);
         }
 
         public bool DeletePost(string id,string service)
         {
             Services s = new Services();
-            bool a = s.DeletePost(id,service);
-            return a;
+            return s.DeletePost(id,service);
 
         }
 
         public bool N_Liker(string id, string service)
         {
             Services s = new Services();
-            bool a = s.N_Liker(id, service);
-            return a;
+            return s.N_Liker(id, service);
 
         }
 
@@ -325,88 +298,76 @@ namespace BraneVex
         public float ApplauseRate(string id)
         {
             AlrilixInsight s = new AlrilixInsight();
-            float a = s.ApplauseRate(id);
-            return a;
+            return s.ApplauseRate(id);
         }
 
         public float ApplauseRateFB(string id)
         {
             AlrilixInsight s = new AlrilixInsight();
-            float a = s.ApplauseRateFB(id);
-            return a;
+            return s.ApplauseRateFB(id);
         }
 
         public float ApplauseRateGO(string id)
         {
             AlrilixInsight s = new AlrilixInsight();
-            float a = s.ApplauseRateGO(id);
-            return a;
+            return s.ApplauseRateGO(id);
         }
 
 
         public float ConversationRate(string id)
         {
             AlrilixInsight s = new AlrilixInsight();
-            float a = s.ConversationRate(id);
-            return a;
+            return s.ConversationRate(id);
         }
 
         public float ConversationRateFB(string id)
         {
             AlrilixInsight s = new AlrilixInsight();
-            float a = s.ConversationRateFB(id);
-            return a;
+            return s.ConversationRateFB(id);
         }
 
         public float ConversationRateGO(string id)
         {
             AlrilixInsight s = new AlrilixInsight();
-            float a = s.ConversationRateGO(id);
-            return a;
+            return s.ConversationRateGO(id);
         }
 
         public float AmplificationRate(string id)
         {
             AlrilixInsight s = new AlrilixInsight();
-            float a = s.AmplificationRate(id);
-            return a;
+            return s.AmplificationRate(id);
         }
 
         public float AmplificationRateTW(string id)
         {
             AlrilixInsight s = new AlrilixInsight();
-            float a = s.AmplificationRateTW(id);
-            return a;
+            return s.AmplificationRateTW(id);
         }
 
         public float AmplificationRateGO(string id)
         {
             AlrilixInsight s = new AlrilixInsight();
-            float a = s.AmplificationRateGO(id);
-            return a;
+            return s.AmplificationRateGO(id);
         }
 
 
         public string[] InteractionRate(string id)
         {
             AlrilixInsight s = new AlrilixInsight();
-            string[] a = s.InteractionRate(id);
-            return a;
+            return s.InteractionRate(id);
         }
 
         public string[] Engagement_28(string id)
         {
             AlrilixInsight s = new AlrilixInsight();
-            string[] a = s.Engagement_28(id);
-            return a;
+            return s.Engagement_28(id);
         }
 
 
         public string[] Passion(string id)
         {
             AlrilixInsight s = new AlrilixInsight();
-            string[] a = s.Passion(id);
-            return a;
+            return s.Passion(id);
         }
 
     }
